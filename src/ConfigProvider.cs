@@ -35,10 +35,7 @@ namespace UiSmartphone
 			try
 			{
 				// find working directory, ie. application path and name
-				string codeBase = Assembly.GetExecutingAssembly().GetName().CodeBase;
-				// CodeBase is a URI string. Path.GetDirectoryName is used on it directly to get
-				// the folder.
-				string path = Path.GetDirectoryName(codeBase);
+				string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				string configFile = path + "\\SecureID.Config";
 				XmlTextReader xr = new XmlTextReader(configFile);
 				// Clearing the resolver stops external entities and DTDs from being fetched while

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 
 namespace UiSmartphone
 {
-    delegate void ActiveTokenChangedHandler(object sender);
     /// <summary>
     /// Single shared view of the library's active token. Instance re-reads the name, serial and
     /// flags from the library on every access.
@@ -104,10 +103,10 @@ namespace UiSmartphone
             // On any library failure this returns early and keeps the previous name, serial and
             // flags.
             int retVal = SecIDWrapper.SecIDLib.SecIDAPI_GetActiveToken(ref index);
-            if (retVal != (int)Utilities.ErrCode.SECID_ERR_SUCCESS)
+            if (retVal != SecIDWrapper.SecIDLib.OK)
                 return;
             retVal = SecIDWrapper.SecIDLib.SecIDAPI_TokenGetInfo(index, tokenName, tokenSerial, ref attributes);
-            if (retVal != (int)Utilities.ErrCode.SECID_ERR_SUCCESS)
+            if (retVal != SecIDWrapper.SecIDLib.OK)
                 return;
             name = tokenName.ToString();
             serial = tokenSerial.ToString();
@@ -144,7 +143,7 @@ namespace UiSmartphone
         internal void changeToken(int newIndex)
         {
             int retVal = SecIDWrapper.SecIDLib.SecIDAPI_SetActiveToken(newIndex);
-            if (retVal != (int)Utilities.ErrCode.SECID_ERR_SUCCESS)
+            if (retVal != SecIDWrapper.SecIDLib.OK)
                 return;
             RefreshInfo();
             // The PIN is cleared after a switch so one token's PIN is not reused for another.
@@ -156,7 +155,7 @@ namespace UiSmartphone
         {
             // If an empty passphrase passes, the token has none, and hasPassword stays false.
             int retVal = SecIDWrapper.SecIDLib.SecIDAPI_TestPassphrase(index, "");
-            if (retVal != (int)Utilities.ErrCode.SECID_ERR_SUCCESS)
+            if (retVal != SecIDWrapper.SecIDLib.OK)
             {
                 hasPassword = true;
                 passwordValid = false;
@@ -174,7 +173,7 @@ namespace UiSmartphone
         internal bool TestPassphrase(string attemptPassword)
         {
             int retVal = SecIDWrapper.SecIDLib.SecIDAPI_TestPassphrase(index, attemptPassword);
-            if (retVal == (int)Utilities.ErrCode.SECID_ERR_SUCCESS)
+            if (retVal == SecIDWrapper.SecIDLib.OK)
             {
                 // Only a passing attempt replaces the stored passphrase; a failed one leaves it as
                 // it was.
@@ -194,7 +193,7 @@ namespace UiSmartphone
             int retVal = SecIDWrapper.SecIDLib.SecIDAPI_GetPasscode(index, password, includePin, PIN,
                     passcode, ref seconds);
             // Failure yields an empty string rather than the buffer's starting text.
-            if (retVal != (int)Utilities.ErrCode.SECID_ERR_SUCCESS)
+            if (retVal != SecIDWrapper.SecIDLib.OK)
                 return "";
             return passcode.ToString();
         }

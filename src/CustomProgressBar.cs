@@ -75,9 +75,10 @@ namespace UiSmartphone
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
+            // GDI+ refuses an empty bitmap, so the buffer is at least 1x1 until the first resize.
             backBuffer = new Bitmap(
-                this.ClientSize.Width,
-                this.ClientSize.Height);
+                Math.Max(1, this.ClientSize.Width),
+                Math.Max(1, this.ClientSize.Height));
             maximum = 100;
             minimum = 0;
             // The bar starts full.

@@ -46,6 +46,7 @@ namespace UiSmartphone
 	}
 
 	// used in CreateProcess call
+	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
 	internal class ProcessInfo 
 	{
 		public IntPtr processHandle;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using UiSmartphone.SecIDWrapper;
+using SecIDWrapper;
 
 namespace UiSmartphone
 {
@@ -61,7 +61,7 @@ namespace UiSmartphone
 			ret = SecIDLib.SecIDAPI_GetLicenseStatus(ref licenseStatus);
 			// The licence screen is shown when the status is 0 or when the status query itself
 			// fails.
-			if (ret == (int)error.SecIDAPI_Success)
+			if (ret == SecIDLib.OK)
 			{
 				if (licenseStatus == 0)
 				{
@@ -121,9 +121,9 @@ namespace UiSmartphone
 			// screen follows only on a successful install.
 			if (this.userInstallPossible())
 			{
-				TokenInstaller.InstallResult instResult;
+				TokenInstaller.installReturn instResult;
 				instResult = TokenInstaller.InstallerLoop();
-				if (instResult == TokenInstaller.InstallResult.InstallResultSuccess)
+				if (instResult == TokenInstaller.installReturn.SUCCESS)
 				{
 					ShowTokenCode();
 				}
@@ -155,8 +155,8 @@ namespace UiSmartphone
 				{
 					// If saving the accepted status fails, startup still goes on, and the licence
 					// is asked for again next time.
-					int ret = UiSmartphone.SecIDWrapper.SecIDLib.SecIDAPI_SetLicenseStatus(1);
-					if (ret != (int)error.SecIDAPI_Success)
+					int ret = SecIDLib.SecIDAPI_SetLicenseStatus(1);
+					if (ret != SecIDLib.OK)
 					{
 						return;
 					}

@@ -138,9 +138,7 @@ namespace UiSmartphone
 
         private static void GetAppDirFiles(ref System.Collections.ArrayList installFiles)
         {
-            // CodeBase is a URI string and is passed as it is to Path.GetDirectoryName.
-            string codeBase = (System.Reflection.Assembly.GetExecutingAssembly().GetName()).CodeBase;
-            string dictionary = Path.GetDirectoryName(codeBase);
+            string dictionary = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
             DirectoryInfo currDirInfo = new DirectoryInfo(dictionary);
             foreach (FileInfo fileInf in currDirInfo.GetFiles())

@@ -171,7 +171,7 @@ namespace UiSmartphone
 			// In demo mode with a single token the manage entry is hidden.
 			if(!config.DemoEnabled || worker.getTknCount() != 1)
 				this.menuItem.MenuItems.Add(this.manageItem);
-			if(!this.config.IsSmartphone)//takes advantage of built-in smallscreen menu hotkeys on phones
+			if(this.config.CopyEnabled)//takes advantage of built-in smallscreen menu hotkeys on phones
 				this.menuItem.MenuItems.Add(this.copyItem);
 			if(currentTkn.HasPIN)
 			{
