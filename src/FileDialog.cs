@@ -141,10 +141,11 @@ namespace UiSmartphone
         {
             string s = string.Empty;
             // Root text "\" joined by the tree's separator gives paths like "\\Temp", which become
-            // "Temp"; the root alone ("\", length 1) is left unchanged.
+            // "\Temp" (Mono finds a file by a backslash path only from the root); the root alone
+            // ("\", length 1) is left unchanged.
             if ((str.Length > 1) && (str.StartsWith(@"\")))
             {
-                s = str.Substring(2, str.Length - 2);
+                s = str.Substring(1, str.Length - 1);
             }
             else
             {
