@@ -1,0 +1,158 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+using NUnit.Framework;
+using SecIDWrapper;
+
+namespace UiSmartphone.Tests
+{
+    [TestFixture]
+    public class CodeTests : StoreTest
+    {
+        private int seconds;
+
+        [Test]
+        public void CodeIsTheTotpOfTheSeed()
+        {
+            Install(Issue("alice", ""));
+            new ShowPasscode().Dispose();
+            long step = Step();
+            string code = CurrentToken.Instance.GetPasscode("", ref seconds);
+            if (Step() != step && code != Totp(CurrentToken.Instance.Serial, step))
+                step = Step();
+            Assert.AreEqual(Totp(CurrentToken.Instance.Serial, step), code);
+            Assert.That(seconds, Is.InRange(0, 59));
+        }
+
+        [Test]
+        public void PinIsAddedIntoTheCode()
+        {
+            Install(Issue("pin", "-P -6"));
+            Assert.IsTrue(CurrentToken.Instance.HasPIN);
+            GetPin screen = new GetPin(null);
+            Ui.Expect(Ui.Press("OK"));
+            ((TextBox)Field(screen, "pinBox")).Text = "123";
+            Assert.IsFalse(screen.PinValidate());
+            Ui.Done();
+            ((TextBox)Field(screen, "pinBox")).Text = "1234";
+            Assert.IsTrue(screen.PinValidate());
+
+            long step = Step();
+            string tokencode = CurrentToken.Instance.GetPasscode("0000", ref seconds);
+            string passcode = CurrentToken.Instance.GetPasscode("1234", ref seconds);
+            Assert.AreEqual(Totp(CurrentToken.Instance.Serial, step), tokencode);
+            string expected = tokencode.Substring(0, 2);
+            for (int i = 0; i < 4; i++)
+                expected += (char)('0' + (tokencode[2 + i] - '0' + 1 + i) % 10);
+            Assert.AreEqual(expected, passcode);
+        }
+
+        [Test]
+        public void TokenPasswordGuardsTheCode()
+        {
+            Install(Issue("guarded", ""));
+            Assert.AreEqual(SecIDLib.OK, SecIDLib.SecIDAPI_TokenSetPassphrase(1, "", "pass1"));
+            CurrentToken token = CurrentToken.Instance;
+            Assert.IsTrue(token.HasPassword);
+            Assert.IsFalse(token.PasswordValid);
+            Assert.AreEqual("", token.GetPasscode("", ref seconds));
+
+            Ui.Expect(Ui.Press("OK"), Ui.Press("OK"));
+            Assert.IsFalse(GetPassword.ValidatePwd("bad!"));
+            Assert.IsFalse(GetPassword.ValidatePwd("wrong"));
+            Ui.Done();
+            Assert.AreEqual(new string[] { "Error", "Error" }, Ui.Titles.ToArray());
+            Assert.IsTrue(GetPassword.ValidatePwd("pass1"));
+            Assert.AreEqual(8, CurrentToken.Instance.GetPasscode("", ref seconds).Length);
+        }
+    }
+
+    [TestFixture]
+    public class ManageTests : StoreTest
+    {
+        [Test]
+        public void DemoTokenStandsAloneInTheList()
+        {
+            TokenWorker worker = new TokenWorker();
+            Assert.AreEqual(1, worker.getTknCount());
+            Assert.AreEqual(new string[] { "demo" }, worker.getTknNameList().ToArray());
+            Assert.AreEqual(0, worker.getTokenIndex("demo"));
+            Assert.AreEqual(-1, worker.getTokenIndex("nobody"));
+            int seconds = 0;
+            long step = Step();
+            CurrentToken.Instance.changeToken(0);
+            Assert.AreEqual(Totp(CurrentToken.Instance.Serial, step), CurrentToken.Instance.GetPasscode("", ref seconds));
+        }
+
+        [Test]
+        public void TokensMenuSwitchesTheActiveToken()
+        {
+            Install(Issue("first", ""));
+            Install(Issue("second", ""));
+            MenuItem tokens = new TokenMenuFactory().getTknMenu();
+            Assert.AreEqual(2, tokens.MenuItems.Count);
+            Assert.IsFalse(tokens.MenuItems[0].Checked);
+            Assert.IsTrue(tokens.MenuItems[1].Checked);
+
+            bool changed = false;
+            CurrentToken.Instance.TokenChange += delegate(object sender) { changed = true; };
+            tokens.MenuItems[0].PerformClick();
+            Assert.IsTrue(changed);
+            Assert.AreEqual(1, new TokenWorker().getActiveTokenIndex());
+            Assert.AreEqual("first", CurrentToken.Instance.Name);
+        }
+
+        [Test]
+        public void RenameRefusesNamesInUse()
+        {
+            Install(Issue("first", ""));
+            Install(Issue("second", ""));
+            Assert.AreEqual(SecIDLib.ERR_DUPLICATE_NICKNAME, SecIDLib.SecIDAPI_TokenSetName(1, "second"));
+            Assert.AreEqual(SecIDLib.ERR_INVALID_ARGS, SecIDLib.SecIDAPI_TokenSetName(1, ""));
+            Assert.AreEqual(SecIDLib.ERR_INVALID_ARGS, SecIDLib.SecIDAPI_TokenSetName(1, "sixteen letters!"));
+            Assert.AreEqual(SecIDLib.OK, SecIDLib.SecIDAPI_TokenSetName(1, "renamed"));
+            Assert.AreEqual(1, new TokenWorker().getTokenIndex("renamed"));
+        }
+
+        [Test]
+        public void DeleteMovesTheLaterTokensDown()
+        {
+            Install(Issue("first", ""));
+            Install(Issue("second", ""));
+            Install(Issue("third", ""));
+            Assert.AreEqual(SecIDLib.ERR_INVALID_ARGS, SecIDLib.SecIDAPI_TokenDelete(0));
+            Assert.AreEqual(SecIDLib.OK, SecIDLib.SecIDAPI_TokenDelete(1));
+            TokenWorker worker = new TokenWorker();
+            Assert.AreEqual(new string[] { "second", "third" }, worker.getTknNameList().ToArray());
+            Assert.AreEqual(2, worker.getActiveTokenIndex());
+            Assert.AreEqual(SecIDLib.OK, SecIDLib.SecIDAPI_TokenDelete(2));
+            Assert.AreEqual(0, worker.getActiveTokenIndex());
+            Assert.AreEqual(SecIDLib.ERR_INDEX_OUT_OF_RANGE, SecIDLib.SecIDAPI_SetActiveToken(2));
+        }
+
+        [Test]
+        public void TokenPasswordIsSetChangedAndRemoved()
+        {
+            Install(Issue("t", ""));
+            Assert.AreEqual(SecIDLib.OK, SecIDLib.SecIDAPI_TokenSetPassphrase(1, "", "one"));
+            Assert.AreEqual(SecIDLib.ERR_DECRYPT, SecIDLib.SecIDAPI_TokenSetPassphrase(1, "wrong", "two"));
+            Assert.AreEqual(SecIDLib.OK, SecIDLib.SecIDAPI_TokenSetPassphrase(1, "one", "two"));
+            Assert.IsFalse(CurrentToken.Instance.TestPassphrase("one"));
+            Assert.IsTrue(CurrentToken.Instance.TestPassphrase("two"));
+            Assert.AreEqual(SecIDLib.OK, SecIDLib.SecIDAPI_TokenSetPassphrase(1, "two", ""));
+            Assert.IsFalse(CurrentToken.Instance.HasPassword);
+        }
+
+        [Test]
+        public void ManagementSelectsTheActiveRow()
+        {
+            Install(Issue("first", ""));
+            Install(Issue("second", ""));
+            Management screen = new Management();
+            ListView list = (ListView)Field(screen, "tokenListBox");
+            Assert.IsFalse(list.Items[0].Selected);
+            Assert.IsTrue(list.Items[1].Selected);
+            screen.Dispose();
+        }
+    }
+}
