@@ -268,9 +268,10 @@ namespace UiSmartphone
 								FormAbort();
 								return;
 							}
-							else if(result == DialogResult.Retry)//token change
+							else if(result == DialogResult.Retry)//Manage or Install has set the next form
 							{
-								currentTkn_TokenChange(null);
+								DialogResult = DialogResult.OK;
+								Close();
 								return;
 							}
 							else if(result == DialogResult.Yes)
@@ -301,9 +302,10 @@ namespace UiSmartphone
 								this.FormAbort();
 								return;
 							}
-							else if(result == DialogResult.Retry)//token change
+							else if(result == DialogResult.Retry)//Manage or Install has set the next form
 							{
-								currentTkn_TokenChange(null);
+								DialogResult = DialogResult.OK;
+								Close();
 								return;
 							}
 							else if(result == DialogResult.Yes)//existing pin
@@ -331,7 +333,7 @@ namespace UiSmartphone
 			// ticks while timeZero is unset.
 			timeZero = DateTime.Now;
 			// Subscribed only after authentication so a token change during the dialogs is handled
-			// through the Retry result instead.
+			// through their own results instead.
 			currentTkn.TokenChange+=new ActiveTokenChangedHandler(currentTkn_TokenChange);
 			this.regenerateMenu();
 			countdownTimer.Enabled = true;
@@ -583,8 +585,6 @@ namespace UiSmartphone
 						FormAbort();
 						return;
 					case DialogResult.Retry:
-						currentTkn_TokenChange(null);
-						return;
 					case DialogResult.Yes:
 						DialogResult = DialogResult.OK;
 						Close();

@@ -48,6 +48,19 @@ namespace UiSmartphone.Tests
         }
 
         [Test]
+        public void PinScreenHandsOverToManagement()
+        {
+            Install(Issue("pin", "-P"));
+            ShowPasscode code = new ShowPasscode();
+            State.Instance.CurrentForm = code;
+            Ui.Expect(Ui.Press("Manage Tokens..."));
+            Assert.AreEqual(DialogResult.OK, code.ShowDialog());
+            Ui.Done();
+            Assert.AreEqual("LanveNex", Ui.Titles[0]);
+            Assert.IsInstanceOf(typeof(Management), State.Instance.CurrentForm);
+        }
+
+        [Test]
         public void TokenPasswordGuardsTheCode()
         {
             Install(Issue("guarded", ""));
