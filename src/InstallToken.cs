@@ -243,6 +243,8 @@ namespace UiSmartphone
             this.Resize += new System.EventHandler(InstallToken_Resize);
             this.Closing += new System.ComponentModel.CancelEventHandler(InstallToken_Closing);
             this.GotFocus += new System.EventHandler(InstallToken_GotFocus);
+            // The list holds the focus, so the form sees Escape only ahead of it.
+            this.KeyPreview = true;
             this.KeyDown += new KeyEventHandler(InstallToken_KeyDown);
             this.Load += new System.EventHandler(InstallToken_Load);
         }
