@@ -33,7 +33,7 @@ $(BIN)/libcoredll.so: stubs/coredll/coredll.c | $(BIN)
 	gcc $(CFLAGS) -shared -fPIC -o $@ $<
 
 $(BIN)/libSecIDLibShim.so: stubs/SecIDLibShim/secidlib.c $(TOKEN) | $(BIN)
-	gcc $(CFLAGS) -shared -fPIC -o $@ $< stubs/SecIDLibShim/token.c -lcrypto
+	gcc $(CFLAGS) -shared -fPIC -o $@ $< stubs/SecIDLibShim/token.c -lssl -lcrypto
 
 $(BIN)/lanvenex-issue: stubs/SecIDLibShim/issue.c $(TOKEN) | $(BIN)
 	gcc $(CFLAGS) -o $@ $< stubs/SecIDLibShim/token.c -lcrypto

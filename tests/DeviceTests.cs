@@ -57,15 +57,20 @@ namespace UiSmartphone.Tests
         [Test]
         public void HelpContentsAsksTheDevice()
         {
-            HelpRunner.HelpContents();
+            Assert.DoesNotThrow(HelpRunner.HelpContents);
         }
 
         [Test]
-        public void DeviceIdComesFromTheSetting()
+        public void AboutMoreShowsTheDeviceId()
         {
-            StringBuilder id = new StringBuilder(256);
-            SecIDLib.SecIDAPI_GetDeviceId(id);
-            Assert.AreEqual("TEST-DEVICE", id.ToString());
+            string shown = null;
+            // More opens its message box later, from the message loop, where the next step finds it.
+            Ui.Expect(delegate(Form about) { about.BeginInvoke(new MethodInvoker(delegate { Ui.Press("More")(about); about.Close(); })); },
+                      delegate(Form box) { shown = (string)Field(box, "msgbox_text"); Ui.Press("OK")(box); });
+            new AboutBox(null).ShowDialog();
+            Ui.Done();
+            Assert.AreEqual(new string[] { "DraneRix", "Device ID" }, Ui.Titles.ToArray());
+            Assert.AreEqual("TEST-DEVICE", shown);
         }
 
         [Test]

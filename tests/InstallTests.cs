@@ -153,9 +153,27 @@ namespace UiSmartphone.Tests
                 server.WaitForExit();
             }
             Assert.AreEqual(SecIDLib.CTKIP_ERROR, new InstallWorker(null).ctkipInstall("1234567890", url));
-            Ui.Expect(Ui.Press("OK"));
-            Assert.AreEqual(SecIDLib.CTKIP_ERROR_CERTAUTH, new InstallWorker(null).ctkipInstall("1", "https://127.0.0.1/"));
-            Ui.Done();
+
+            // Over https the server's certificate must be trusted: a self-signed one is refused.
+            string secure = "https://127.0.0.1:" + (port + 1) + "/ctkip";
+            Assert.AreEqual(SecIDLib.CTKIP_ERROR, new InstallWorker(null).ctkipInstall("1", secure));
+            string key = Path.Combine(dir, "key.pem"), certificate = Path.Combine(dir, "cert.pem");
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -subj /CN=127.0.0.1 -days 1 -keyout " + key + " -out " + certificate);
+            server = Process.Start("openssl", "s_server -quiet -accept " + (port + 1) + " -cert " + certificate + " -key " + key);
+            try
+            {
+                Ui.Expect(Ui.Press("OK"));
+                int ret = SecIDLib.CTKIP_ERROR;
+                for (int i = 0; i < 50 && ret == SecIDLib.CTKIP_ERROR; i++, Thread.Sleep(100))
+                    ret = new InstallWorker(null).ctkipInstall("1", secure);
+                Assert.AreEqual(SecIDLib.CTKIP_ERROR_CERTAUTH, ret);
+                Ui.Done();
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
             Assert.AreEqual(2, new TokenWorker().getTknCount());
         }
     }

@@ -16,6 +16,8 @@
 #include "token.h"
 
 #include <netdb.h>
+#include <openssl/ssl.h>
+#include <openssl/x509v3.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
@@ -71,11 +73,12 @@ static int store_load(void)
     }
     next = strchr(text, '\n');
     if (strncmp(text, "LanveNexStore 1\n", 16) != 0 ||
-        sscanf(next + 1, "license=%d\nactive=%d\n", &store.license, &store.active) != 2) {
+        sscanf(next + 1, "license=%d\nactive=%d\n", &store.license, &store.active) != 2 ||
+        !(next = strchr(next + 1, '\n')) || !(next = strchr(next + 1, '\n'))) {
         free(text);
         return ERR_FILE_FORMAT;
     }
-    next = strchr(strchr(next + 1, '\n') + 1, '\n') + 1;
+    next++;
     while (*next && store.count < STORE_TOKENS && result == OK) {
         next = token_read(next, &store.tokens[store.count++], &result);
         if (!next)
@@ -285,15 +288,19 @@ int SecIDAPI_TokenImportTSF(int *index, const char *tsfRecord, const char *passw
     return store_add(&t, seed, index);
 }
 
-/* Sends the request to host:port and gives back the whole reply, or NULL. */
-static char *http_post(const char *host, const char *port, const char *path, const char *body)
+/* Sends the request to host:port, over TLS when tls is set, and gives back the whole reply, or
+ * NULL with *error set: CTKIP_ERROR_CERTAUTH when the server's certificate fails verification. */
+static char *http_post(const char *host, const char *port, const char *path, const char *body, int tls,
+                       int *error)
 {
     struct addrinfo hints, *found, *a;
     struct timeval timeout = {10, 0};
     char *reply = NULL, request[512];
     size_t length = 0;
-    ssize_t got;
-    int s = -1;
+    int got, s = -1;
+    SSL_CTX *context = NULL;
+    SSL *ssl = NULL;
+    BIO *io, *secure;
     memset(&hints, 0, sizeof hints);
     hints.ai_socktype = SOCK_STREAM;
     if (getaddrinfo(host, port, &hints, &found) != 0)
@@ -310,43 +317,65 @@ static char *http_post(const char *host, const char *port, const char *path, con
         }
     }
     freeaddrinfo(found);
-    if (s < 0)
+    if (s < 0 || !(io = BIO_new_socket(s, BIO_CLOSE))) {
+        if (s >= 0)
+            close(s);
         return NULL;
+    }
+    if (tls) {
+        /* The system's trusted certificates; the URL's host must be named in the server's. */
+        if (!(context = SSL_CTX_new(TLS_client_method())) || !SSL_CTX_set_default_verify_paths(context))
+            goto done;
+        SSL_CTX_set_verify(context, SSL_VERIFY_PEER, NULL);
+        if (!(secure = BIO_new_ssl(context, 1)))
+            goto done;
+        io = BIO_push(secure, io);
+        BIO_get_ssl(secure, &ssl);
+        if (!X509_VERIFY_PARAM_set1_ip_asc(SSL_get0_param(ssl), host) &&
+            !(SSL_set1_host(ssl, host) && SSL_set_tlsext_host_name(ssl, host)))
+            goto done;
+        if (BIO_do_handshake(io) <= 0) {
+            if (SSL_get_verify_result(ssl) != X509_V_OK)
+                *error = CTKIP_ERROR_CERTAUTH;
+            goto done;
+        }
+    }
     snprintf(request, sizeof request,
              "POST %s HTTP/1.0\r\nHost: %s\r\nContent-Type: text/plain\r\nContent-Length: %zu\r\n\r\n",
              path, host, strlen(body));
-    if (write(s, request, strlen(request)) < 0 || write(s, body, strlen(body)) < 0) {
-        close(s);
-        return NULL;
-    }
-    while ((reply = realloc(reply, length + 4097)) && (got = read(s, reply + length, 4096)) > 0 && length < 65536)
+    if (BIO_puts(io, request) <= 0 || BIO_puts(io, body) < 0 || BIO_flush(io) <= 0)
+        goto done;
+    while ((reply = realloc(reply, length + 4097)) && (got = BIO_read(io, reply + length, 4096)) > 0 && length < 65536)
         length += (size_t)got;
     if (reply)
         reply[length] = 0;
-    close(s);
+done:
+    BIO_free_all(io);
+    SSL_CTX_free(context);
     return reply;
 }
 
 int SecIDAPI_TokenImportCTKIP(const char *authData, const char *provData, const char *ctkipURL, int *index)
 {
-    char host[256], port[16] = "80", *reply, *body, *colon;
-    const char *path;
+    char host[256], port[16], *reply, *body, *colon;
+    const char *start, *path;
     unsigned char seed[TOKEN_SEED_LEN];
     size_t length;
     token_t t;
-    int result;
+    int result = CTKIP_ERROR, tls;
     if (!ctkipURL)
         return CTKIP_ERROR;
-    if (strncasecmp(ctkipURL, "https://", 8) == 0)
-        return CTKIP_ERROR_CERTAUTH;
-    if (strncasecmp(ctkipURL, "http://", 7) != 0)
+    tls = strncasecmp(ctkipURL, "https://", 8) == 0;
+    if (!tls && strncasecmp(ctkipURL, "http://", 7) != 0)
         return CTKIP_ERROR;
-    path = strchr(ctkipURL + 7, '/');
-    length = path ? (size_t)(path - ctkipURL - 7) : strlen(ctkipURL + 7);
+    start = ctkipURL + 7 + tls;
+    path = strchr(start, '/');
+    length = path ? (size_t)(path - start) : strlen(start);
     if (length == 0 || length >= sizeof host)
         return CTKIP_ERROR;
-    memcpy(host, ctkipURL + 7, length);
+    memcpy(host, start, length);
     host[length] = 0;
+    strcpy(port, tls ? "443" : "80");
     if ((colon = strchr(host, ':'))) {
         *colon = 0;
         snprintf(port, sizeof port, "%s", colon + 1);
@@ -355,10 +384,10 @@ int SecIDAPI_TokenImportCTKIP(const char *authData, const char *provData, const 
     if (!body)
         return CTKIP_ERROR;
     sprintf(body, "%s\n%s", authData ? authData : "", provData ? provData : "");
-    reply = http_post(host, port, path ? path : "/", body);
+    reply = http_post(host, port, path ? path : "/", body, tls, &result);
     free(body);
     if (!reply)
-        return CTKIP_ERROR;
+        return result;
     body = strstr(reply, "\r\n\r\n");
     result = (strncmp(reply, "HTTP/1.", 7) == 0 && strncmp(reply + 8, " 200", 4) == 0 && body)
                  ? token_read_file(body + 4, &t) : CTKIP_ERROR;
