@@ -76,9 +76,9 @@ namespace UiSmartphone
 
 			if (this.importFileZero.Length > 0)
 			{
-				// Only a file ending in ".sdtid" (case-sensitive) is queued. installAllFiles below
+				// Only a file ending in ".sdtid" (in any case) is queued. installAllFiles below
 				// runs in every case.
-				if (this.importFileZero.EndsWith(".sdtid"))
+				if (this.importFileZero.ToLower().EndsWith(".sdtid"))
 				{
 					// handle single sdtid file
 					ArrayList fileList = new ArrayList(1);

@@ -23,13 +23,12 @@ namespace UiSmartphone
         internal int installFromFile(string name)
         {
             int handle = 0;
-            int ret = 0;
+            int ret = SecIDLib.ERR_FILE_NOT_FOUND;
             string pass = "";
             string filename = name;
 
             StringBuilder errMessage = new StringBuilder();
-            // When the file does not exist the library is not called and 0 is returned. Callers
-            // cannot tell this apart from a successful import.
+            // When the file does not exist the library is not called and ERR_FILE_NOT_FOUND is returned.
             if (File.Exists(filename) == true)
             {
                 // The import is tried first with an empty password. Encrypted files then produce
@@ -70,7 +69,7 @@ namespace UiSmartphone
         internal int installFromFilePwd(string filename, string password)
         {
             int handle = 0;
-            int ret = 0;
+            int ret = SecIDLib.ERR_FILE_NOT_FOUND;
             {
                 StringBuilder errMessage = new StringBuilder();
                 if (File.Exists(filename) == true)
@@ -90,7 +89,7 @@ namespace UiSmartphone
         //install all files in My Documents folder
         internal int installAllFiles()
         {
-            int ret = 0;
+            int ret = SecIDLib.ERR_FILE_NOT_FOUND;
             System.Collections.ArrayList installFiles = new System.Collections.ArrayList();
             //first get the files from My Documents (and storage card persumably)
             GetMyDocsFiles(ref installFiles);
@@ -288,9 +287,8 @@ namespace UiSmartphone
                     }
                     else
                     {
-                        // Unknown codes are shown as numbers. No text is added between "file" and
-                        // the path.
-                        MessageBox.Show("Error installing file" + file + " Error code:" + retTokImport.ToString(), 
+                        // Unknown codes are shown as numbers.
+                        MessageBox.Show("Error installing file " + file + " Error code:" + retTokImport.ToString(), 
                             "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                 }//if yes or no

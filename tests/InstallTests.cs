@@ -40,6 +40,7 @@ namespace UiSmartphone.Tests
             Assert.AreEqual(SecIDLib.ERR_UNSUPPORTED, Install(sevenDigits));
             Assert.AreEqual(SecIDLib.ERR_DUPLICATE_TOKEN, Install(first));
             Assert.AreEqual(SecIDLib.ERR_DUPLICATE_NICKNAME, Install(sameName));
+            Assert.AreEqual(SecIDLib.ERR_FILE_NOT_FOUND, Install(Path.Combine(dir, "nosuch.sdtid")));
             Assert.AreEqual(2, new TokenWorker().getTknCount());
         }
 
