@@ -31,6 +31,7 @@ namespace UiSmartphone {
                 return false;
 
             hMem = Win32.LocalAllocCE(allocFlags, (text.Length + 1) * Marshal.SystemDefaultCharSize);
+            Win32.LocalFree(hMem);
             hMem = StringToPointer(text);
             Win32.EmptyClipboard();
             // Once SetClipboardData accepts hMem the system owns that memory, so it is not freed

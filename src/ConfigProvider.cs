@@ -32,12 +32,13 @@ namespace UiSmartphone
 		private void LoadConfig()
 		{
 			// Load Config.
+			XmlTextReader xr = null;
 			try
 			{
 				// find working directory, ie. application path and name
 				string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 				string configFile = path + "\\SecureID.Config";
-				XmlTextReader xr = new XmlTextReader(configFile);
+				xr = new XmlTextReader(configFile);
 				// Clearing the resolver stops external entities and DTDs from being fetched while
 				// the file is read.
 				xr.XmlResolver = null;
@@ -60,9 +61,16 @@ namespace UiSmartphone
 			{
 
 			}
-			// Sets isSmartphone from the platform name reported by the system. If the call returns
-			// 0, no key is added and IsSmartphone falls back to false. If the call throws, the
-			// platform is assumed to be a Smartphone.
+			finally
+			{
+				// The file is released whether the read finished or stopped early.
+				if (xr != null)
+					xr.Close();
+			}
+			// Sets isSmartphone from the platform name reported by the system, replacing any value
+			// the config file gave. If the call returns 0, the key is left as the file had it (or
+			// missing, so IsSmartphone falls back to false). If the call throws, the platform is
+			// assumed to be a Smartphone.
 			try
 			{
 				StringBuilder SBPlatformName = new StringBuilder(256);
@@ -70,19 +78,17 @@ namespace UiSmartphone
 				{
 					if (SBPlatformName.ToString() == "SmartPhone")
 					{
-						// Add throws if the config file already defined isSmartphone. The catch
-						// then tries Add again, which throws again.
-						appSettings.Add("isSmartphone", "true");
+						appSettings["isSmartphone"] = "true";
 					}
 					else
 					{
-						appSettings.Add("isSmartphone", "false");
+						appSettings["isSmartphone"] = "false";
 					}
 				}
 			}
 			catch
 			{
-				appSettings.Add("isSmartphone", "true");
+				appSettings["isSmartphone"] = "true";
 			}
 		}
 

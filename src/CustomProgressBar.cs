@@ -41,9 +41,11 @@ namespace UiSmartphone
             set
             {
                 // A maximum below minimum drags minimum down with it, so minimum <= maximum always
-                // holds.
+                // holds; a value above the new maximum is brought down to it.
                 if (value < minimum)
                     minimum = value;
+                if (this.value > value)
+                    this.value = value;
                 maximum = value;
                 drawBackBuffer();
                 Invalidate();
@@ -57,9 +59,12 @@ namespace UiSmartphone
         {
             set
             {
-                // A minimum above maximum pushes maximum up with it, keeping the same ordering.
+                // A minimum above maximum pushes maximum up with it, keeping the same ordering; a
+                // value below the new minimum is brought up to it.
                 if (value > maximum)
                     maximum = value;
+                if (this.value < value)
+                    this.value = value;
                 minimum = value;
                 drawBackBuffer();
                 Invalidate();
@@ -96,6 +101,10 @@ namespace UiSmartphone
 				{
 					components.Dispose();
 				}
+				if(backBuffer != null)
+				{
+					backBuffer.Dispose();
+				}
 			}
 			base.Dispose( disposing );
 		}
@@ -128,15 +137,20 @@ namespace UiSmartphone
                 Rectangle fillrect = new Rectangle(1, 1, backBuffer.Width - 2,
                     backBuffer.Height - 2);
                 graph.FillRectangle(fillBrush, fillrect);
+                fillBrush.Dispose();
                 fillBrush = new SolidBrush(SystemColors.Highlight);
-                // The bar is inset 2 pixels on each side and scaled by value / maximum; a
-                // 104-pixel-wide bitmap at value 30 of 100 gives a 100-pixel track and a 30-pixel
-                // bar.
+                // The bar is inset 2 pixels on each side and scaled by (value - minimum) /
+                // (maximum - minimum); a 104-pixel-wide bitmap at value 30 of 0..100 gives a
+                // 100-pixel track and a 30-pixel bar. An empty range draws no bar.
                 int width = (backBuffer.Width - 4);
-                int drawWidth = (int)(width * ((float)value / (float)maximum));
+                int drawWidth = (maximum == minimum) ? 0 :
+                    (int)(width * ((float)(value - minimum) / (float)(maximum - minimum)));
                 Rectangle bar = new Rectangle(2, 2, drawWidth,
                     backBuffer.Height - 4);
                 graph.FillRectangle(fillBrush, bar);
+                fillBrush.Dispose();
+                pen.Dispose();
+                graph.Dispose();
             }
         }
 
@@ -144,11 +158,13 @@ namespace UiSmartphone
 
         protected override void OnResize(System.EventArgs e)
         {
-            // The bitmap is recreated at the new client size before redrawing, otherwise the bar
-            // would keep its old dimensions.
+            // The bitmap is recreated at the new client size (at least 1x1, as GDI+ refuses an
+            // empty one) before redrawing, otherwise the bar would keep its old dimensions.
+            if (backBuffer != null)
+                backBuffer.Dispose();
             backBuffer = new Bitmap(
-                this.ClientSize.Width,
-                this.ClientSize.Height);
+                Math.Max(1, this.ClientSize.Width),
+                Math.Max(1, this.ClientSize.Height));
             drawBackBuffer();
             base.OnResize(e);
         }
@@ -157,7 +173,7 @@ namespace UiSmartphone
         {
             if (backBuffer == null)
                 drawBackBuffer();
-            Graphics graphics = this.CreateGraphics();
+            Graphics graphics = pe.Graphics;
             // The whole prepared bitmap is copied at the client origin.
             graphics.DrawImage(backBuffer, this.ClientRectangle.Location.X,
                 this.ClientRectangle.Location.Y);

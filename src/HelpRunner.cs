@@ -25,10 +25,13 @@ namespace UiSmartphone
 			{
 				helpCommand = "PegHelp.exe";
 			}
-			// The launched process is not waited on, and the call's return value is ignored.
+			// The launched process is not waited on: its handles are closed at once, and the
+			// call's return value is ignored.
 			Win32.CreateProcess(helpCommand, getPath(),
 				IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero,
 				IntPtr.Zero, buffer, procInfo );
+			Win32.CloseHandle(procInfo.processHandle);
+			Win32.CloseHandle(procInfo.threadHandle);
 			return ;
 		}		
 

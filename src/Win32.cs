@@ -66,6 +66,9 @@ namespace UiSmartphone
         [DllImport("coredll", EntryPoint = "LocalAlloc", SetLastError = true)]
         public static extern IntPtr LocalAllocCE(int uFlags, int uBytes);
 
+        [DllImport("coredll", SetLastError = true)]
+        public static extern IntPtr LocalFree(IntPtr hMem);
+
 
         #endregion
 
@@ -103,6 +106,9 @@ namespace UiSmartphone
           // Allocated enough space to hold a PROCESS_INFORMATION structure.
           ProcessInfo pi);
 
+        [DllImport("coredll.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
         [DllImport("coredll.dll")]
         internal static extern IntPtr GetCapture();
 
@@ -130,7 +136,7 @@ namespace UiSmartphone
         public static extern int GetWindowLong32(IntPtr hWnd, int index);
 
         [DllImport("coredll.dll", EntryPoint = "SetWindowLong")]
-        public static extern int SetWindowLong32(IntPtr hWnd, int index, long newVal);
+        public static extern int SetWindowLong32(IntPtr hWnd, int index, int newVal);
 
         /// <summary>
         /// The W entry point is named because the CE API exports only the Unicode version;

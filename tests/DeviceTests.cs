@@ -80,10 +80,10 @@ namespace UiSmartphone.Tests
             string original = File.ReadAllText(config);
             try
             {
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
+                // The platform's answer replaces an isSmartphone that the file gives.
                 File.WriteAllText(config, original.Replace("\"fileimport\" value=\"true\"", "\"fileimport\" value=\"false\"")
-                    .Replace("\"enabledemo\" value=\"false\"", "\"enabledemo\" value=\"true\""));
+                    .Replace("\"enabledemo\" value=\"false\"", "\"enabledemo\" value=\"true\"")
+                    .Replace("</appSettings>", "<add key=\"isSmartphone\" value=\"false\"/></appSettings>"));
                 Environment.SetEnvironmentVariable("LANVENEX_PLATFORM", "SmartPhone");
                 ConfigProvider read = (ConfigProvider)Activator.CreateInstance(typeof(ConfigProvider), true);
                 Assert.IsFalse(read.FileAllowed);
@@ -94,9 +94,6 @@ namespace UiSmartphone.Tests
             }
             finally
             {
-                // The reader that LoadConfig leaves open is closed by its finalizer.
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
                 File.WriteAllText(config, original);
                 Environment.SetEnvironmentVariable("LANVENEX_PLATFORM", null);
             }

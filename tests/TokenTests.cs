@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using NUnit.Framework;
 using SecIDWrapper;
@@ -22,6 +24,20 @@ namespace UiSmartphone.Tests
                 step = Step();
             Assert.AreEqual(Totp(CurrentToken.Instance.Serial, step), code);
             Assert.That(seconds, Is.InRange(0, 59));
+        }
+
+        [Test]
+        public void CountdownBarPaintsItsShare()
+        {
+            ShowPasscode code = new ShowPasscode();
+            CustomProgressBar bar = (CustomProgressBar)Field(code, "countdownBar");
+            bar.Value = 30;
+            Bitmap shown = new Bitmap(bar.Width, bar.Height);
+            bar.DrawToBitmap(shown, new Rectangle(Point.Empty, bar.Size));
+            // 30 of 59 seconds fill the left half of the track.
+            Assert.AreEqual(SystemColors.Highlight.ToArgb(), shown.GetPixel(20, 10).ToArgb());
+            Assert.AreEqual(SystemColors.Control.ToArgb(), shown.GetPixel(bar.Width - 20, 10).ToArgb());
+            code.Dispose();
         }
 
         [Test]
