@@ -61,6 +61,8 @@ namespace UiSmartphone
 			this.Closing += new CancelEventHandler(ChangeName_Closing);
 			this.newNameBox.KeyDown += new KeyEventHandler(ChangeName_KeyDown);
 
+			// The name box holds the focus, so the form sees Escape only ahead of it.
+			this.KeyPreview = true;
 			this.KeyPress += new KeyPressEventHandler(OnKeyPress);
 		}
 
@@ -186,8 +188,8 @@ namespace UiSmartphone
 
 		/// <summary>
 		/// Trims the box in place, so NewName returns the trimmed text after a successful check.
-		/// Rejects empty, the reserved name "demo" and any name already in the token list. The
-		/// comparisons are exact and case-sensitive, so "Demo" passes.
+		/// Rejects empty, the reserved name "demo" and any name already in the token list other
+		/// than the token's own. The comparisons are exact and case-sensitive, so "Demo" passes.
 		/// </summary>
 		private bool validateEntry()
 		{
@@ -209,7 +211,7 @@ namespace UiSmartphone
 			ArrayList names = tw.getTknNameList();
 			foreach (string name in names)
 			{
-				if (name == newName)
+				if (name == newName && name != currentTkn.Name)
 				{
 					MessageBox.Show("The name '" + newName + "' is already in use.", "Name Error", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
 					return false;

@@ -78,6 +78,9 @@ namespace UiSmartphone
 			this.Prompt_CheckStateChanged(this, null);
 			this.Prompt.Focus();
 			
+			// The check box and password boxes hold the focus, so the form sees Escape only ahead
+			// of them.
+			this.KeyPreview = true;
 			this.KeyPress += new KeyPressEventHandler(OnKeyPress);
 			newPassBox.KeyPress += new KeyPressEventHandler(newPassBox_KeyPress);
 			confirmNewBox.KeyPress += new KeyPressEventHandler(confirmNewBox_KeyPress);
@@ -356,6 +359,8 @@ namespace UiSmartphone
 				txtbox_confirmNew.PasswordChar = Char.Parse("*");
 			}
 
+			newPassBox.Dispose();
+			confirmNewBox.Dispose();
 			newPassBox = txtbox_newPass;
 			confirmNewBox = txtbox_confirmNew;
 

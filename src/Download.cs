@@ -429,6 +429,7 @@ namespace UiSmartphone
             // The about box receives this form as its parent.
             Form aboutBox = new AboutBox( this );
             aboutBox.ShowDialog();
+            aboutBox.Dispose();
         }
 
 

@@ -55,6 +55,8 @@ namespace UiSmartphone
             this.imageList2.Images.Add(Resources._16rsa);
             this.fileTree.Width = this.ClientSize.Width;
             this.fileTree.Height = this.ClientSize.Height;
+            // The tree holds the focus, so the form sees Escape only ahead of it.
+            this.KeyPreview = true;
             this.KeyPress += new KeyPressEventHandler(OnKeyPress); 
         }
         private void OnKeyPress(object sender, KeyPressEventArgs e)
@@ -67,6 +69,9 @@ namespace UiSmartphone
         }
         protected override void Dispose(bool disposing)
         {
+            // The image list is no child control, so it is released here.
+            if (disposing)
+                imageList2.Dispose();
             base.Dispose(disposing);
         }
         #region Component Designer generated code

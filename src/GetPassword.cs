@@ -61,7 +61,7 @@ namespace UiSmartphone
             // designer width.
             tokenNameLabel.Width = this.ClientSize.Width - 4;
             // Any change of active token closes this screen, since the name label and menu would
-            // be stale.
+            // be stale; closing unsubscribes.
             currTkn.TokenChange += new ActiveTokenChangedHandler(Instance_TokenChange);
             this.RegenerateMenu();
             showPwd.Checked = false;
@@ -323,6 +323,7 @@ namespace UiSmartphone
                 this.showPwd.Checked = true;
             }
             tempPwdBox.ReadOnly = false;
+            passphraseBox.Dispose();
             passphraseBox = tempPwdBox;
             this.Controls.Add(this.passphraseBox);
             // The Enter/Escape handler must be attached to every replacement box, or keys typed in
@@ -412,6 +413,7 @@ namespace UiSmartphone
             Cursor.Current = Cursors.WaitCursor;
             Form fBox = new AboutBox(this);
             fBox.ShowDialog();
+            fBox.Dispose();
             this.BringToFront();
             // Refocuses the password box after the modal About box returns.
             this.passphraseBox.Enabled = true;
@@ -435,6 +437,7 @@ namespace UiSmartphone
         {
             if (parentForm != null)
                 parentForm.Show();
+            currTkn.TokenChange -= new ActiveTokenChangedHandler(Instance_TokenChange);
             
         }
     }

@@ -42,7 +42,6 @@ namespace UiSmartphone
             instructionLabel.Text = Properties.Resources.GPin_enter;
             noPinLabel.Text = Properties.Resources.GPin_0000;
             tokenNameLabel.Width = this.ClientSize.Width - 4;
-            currTkn.TokenChange += new ActiveTokenChangedHandler(Instance_TokenChange);
             this.Load += new EventHandler(GetPin_Load);
             this.Closing += new System.ComponentModel.CancelEventHandler(GetPin_Closing);
             this.KeyPress += new KeyPressEventHandler(OnKeyPress);
@@ -90,6 +89,8 @@ namespace UiSmartphone
         void GetPin_Load(object sender, EventArgs e)
         {
             if (parentForm != null) parentForm.Hide();
+            // Subscribed while shown, as closing unsubscribes.
+            currTkn.TokenChange += new ActiveTokenChangedHandler(Instance_TokenChange);
             // The token list and the active token may have changed since the last showing.
             tokenNameLabel.Text = CurrentToken.Instance.Name;
             pinBox.Text = "";
@@ -106,6 +107,7 @@ namespace UiSmartphone
         {
             if (parentForm != null)
                 parentForm.Show();
+            currTkn.TokenChange -= new ActiveTokenChangedHandler(Instance_TokenChange);
         }
 
         private void InitializeComponent()
@@ -263,6 +265,7 @@ namespace UiSmartphone
             Cursor.Current = Cursors.WaitCursor;
             Form fBox = new AboutBox(this);
             fBox.ShowDialog();
+            fBox.Dispose();
             this.pinBox.Focus();
         }
 

@@ -12,7 +12,7 @@ namespace UiSmartphone
         {
             this.parentForm = parentForm;
             config = ConfigProvider.Instance;
-            if (noCancel == true)
+            if (noCancel == false)
                 CancelEnabled = true;
 
             Width = ClientSize.Width;
@@ -355,6 +355,7 @@ namespace UiSmartphone
             // the list.
             Form aboutBox = new AboutBox(this);
             aboutBox.ShowDialog();
+            aboutBox.Dispose();
             impLV.Focus();
             BringToFront();
         }

@@ -203,6 +203,7 @@ namespace UiSmartphone
                             if (passResult == DialogResult.OK)
                             {
                                 passphrase = pWord.Passphrase;
+                                pWord.Dispose();
                                 retTokImport = this.installFromFilePwd(file, passphrase);
                                 if (9 == retTokImport)
                                 {
@@ -255,6 +256,7 @@ namespace UiSmartphone
                             }
                             else
                             {
+                                pWord.Dispose();
                                 break;
                             }
                         }

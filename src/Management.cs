@@ -88,6 +88,8 @@ namespace UiSmartphone
 
 			this.GotFocus += new System.EventHandler (this.Management_GotFocus);
 			this.Closed += new System.EventHandler (this.Management_Closed);			
+			// The list holds the focus, so the form sees Escape only ahead of it.
+			this.KeyPreview = true;
 			this.KeyPress += new System.Windows.Forms.KeyPressEventHandler (this.OnKeyPress);
 		}
 
@@ -581,10 +583,10 @@ namespace UiSmartphone
 							DialogResult setVal = setPwdError();
 							if(setVal == DialogResult.Retry)
 							{
-								// Retry restarts the whole flow recursively. The outer call still
-								// runs its own SetNextState afterwards, so SetNextState can run
-								// more than once.
+								// Retry restarts the whole flow recursively; the inner call picks
+								// the next form, so this one returns.
 								tokenPwd_Click(sender, e);
+								return;
 							}
 						}
 					}
@@ -606,6 +608,7 @@ namespace UiSmartphone
 							if(ret == DialogResult.Retry)
 							{
 								tokenPwd_Click(sender, e);
+								return;
 							}									
 						}
 						else
@@ -626,6 +629,7 @@ namespace UiSmartphone
 						if(result == DialogResult.Retry)
 						{
 							tokenPwd_Click(sender, e);
+							return;
 						}
 					}
 				}
@@ -648,8 +652,9 @@ namespace UiSmartphone
 			if(confirm == DialogResult.OK)
 			{
 				// An empty new passphrase disables the password. The confirmation message is shown
-				// even when setVal reports failure.
+				// only when setVal reports success.
 				int setVal = SecIDLib.SecIDAPI_TokenSetPassphrase(selectedTokenIndex(), current.Password, ""); 
+				if(setVal == 0)
                 MessageBox.Show("Password disabled.", "Confirmation",
 						MessageBoxButtons.OK, MessageBoxIcon.Information, 
 						MessageBoxDefaultButton.Button1);
@@ -702,6 +707,7 @@ namespace UiSmartphone
             Cursor.Current = Cursors.WaitCursor;
             Form about = new AboutBox(this);
 			about.ShowDialog();
+			about.Dispose();
             SetNextState(new Management());
 		}
 

@@ -57,8 +57,8 @@ namespace UiSmartphone
 			exitItem.Text = Resources.G_exit;
 			menuItem.Text = Resources.G_menu;
 			manageItem.Text = Resources.G_manage;
-			copyItem.Text = Resources.SHOW_passcode;
-			reenterPinItem.Text = Resources.SHOW_passcode;
+			copyItem.Text = Resources.SHOW_copyTokencode;
+			reenterPinItem.Text = Resources.SHOW_reenter;
 			installTknItem.Text = Resources.G_install;
 			helpItem.Text = Resources.G_help;
 			helpContentsItem.Text = Resources.G_helpContents;
@@ -122,9 +122,9 @@ namespace UiSmartphone
 			if(timeZero.Year == 1)
 				return;
 			TimeSpan timeDiff = DateTime.Now.Subtract(timeZero);
-			// TimeSpan.Minutes is the minutes component, so the screen closes with Abort after
-			// three minutes shown, e.g. at 3:00 elapsed since the last PIN or load.
-			if(timeDiff.Minutes >= 3)
+			// The screen closes with Abort after three minutes shown in all, e.g. at 3:00 elapsed
+			// since the last PIN or load, or at 1:05:00 after the device slept.
+			if(timeDiff.TotalMinutes >= 3)
 			{
 				DialogResult = DialogResult.Abort;
 				Close();
@@ -245,7 +245,7 @@ namespace UiSmartphone
 			TokenWorker tworker = new TokenWorker();
 			Cursor.Current = Cursors.Default;
 			// Loops until password and PIN are accepted; a failed validation throws and the dialog
-			// is shown again. If no token exists the loop spins without showing anything.
+			// is shown again. If no token exists the form closes with Abort.
 			while(!success)
 			{
 				if(tworker.getTknCount() > 0)
@@ -327,6 +327,11 @@ namespace UiSmartphone
 						success=false;
 					}
 					Focus();
+				}
+				else
+				{
+					FormAbort();
+					return;
 				}
 			}
 			// Starting the three-minute window here also enables UpdateProgressBar, which ignores
@@ -627,12 +632,11 @@ namespace UiSmartphone
 					currentTkn.TokenChange+=new ActiveTokenChangedHandler(currentTkn_TokenChange);
 					countdownTimer.Enabled = true;
 					return;
-				// After Abort the code falls through and still creates a new form, replacing the
-				// current form and setting OK.
+				// Abort closes this form and leaves the current form as it is.
 				case(TokenInstaller.installReturn.ABORT):
 					DialogResult = DialogResult.Abort;
 					Close();
-					break;
+					return;
 				case(TokenInstaller.installReturn.SUCCESS):
 					break;
 				default:
@@ -653,6 +657,7 @@ namespace UiSmartphone
 			Cursor.Current =  Cursors.WaitCursor;
 			Form about = new AboutBox(this);
 			about.ShowDialog();
+			about.Dispose();
 		}
 		private void exitItem_Click(object sender, System.EventArgs e)
 		{

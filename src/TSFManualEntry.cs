@@ -143,6 +143,8 @@ namespace UiSmartphone
 
             this.Load += new System.EventHandler(TSFManualEntry_Load);
 
+            // The entry boxes hold the focus, so the form sees Escape only ahead of them.
+            this.KeyPreview = true;
             this.KeyPress += new KeyPressEventHandler(OnKeyPress);
         }
         /// <summary>

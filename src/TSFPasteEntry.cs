@@ -60,6 +60,8 @@ namespace UiSmartphone
             
             TSFEntrybox.KeyDown += new KeyEventHandler(TSFEntrybox_KeyDown);
 
+            // The entry box holds the focus, so the form sees Escape only ahead of it.
+            this.KeyPreview = true;
             this.KeyPress += new KeyPressEventHandler(OnKeyPress);
         }
 

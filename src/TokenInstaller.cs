@@ -138,7 +138,7 @@ namespace UiSmartphone
                 Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;//set cursor to busy
                 // A new dialog is built on each pass, so the choice made on the previous pass is
                 // not kept.
-                InstallToken selection = new InstallToken(parent, enableCancel);
+                InstallToken selection = new InstallToken(parent, !enableCancel);
                 selection.CancelEnabled = enableCancel;
                 DialogResult dResult = selection.ShowDialog();
 

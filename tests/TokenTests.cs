@@ -40,6 +40,15 @@ namespace UiSmartphone.Tests
             code.Dispose();
         }
 
+        [Test, Timeout(20000)]
+        public void CodeScreenWithoutTokensCloses()
+        {
+            File.WriteAllText(Path.Combine(dir, "store"), "not a store\n");
+            ShowPasscode code = new ShowPasscode();
+            State.Instance.CurrentForm = new Form();
+            Assert.AreEqual(DialogResult.Abort, code.ShowDialog());
+        }
+
         [Test]
         public void PinIsAddedIntoTheCode()
         {
@@ -93,6 +102,22 @@ namespace UiSmartphone.Tests
             Assert.AreEqual(new string[] { "Error", "Error" }, Ui.Titles.ToArray());
             Assert.IsTrue(GetPassword.ValidatePwd("pass1"));
             Assert.AreEqual(8, CurrentToken.Instance.GetPasscode("", ref seconds).Length);
+        }
+
+        [Test]
+        public void TokenChangeClosesPasswordAndPinScreensOnce()
+        {
+            Install(Issue("first", ""));
+            Install(Issue("second", ""));
+            Ui.Expect(Ui.Press("first"));
+            Assert.AreEqual(DialogResult.No, new GetPassword(null).ShowDialog());
+            Ui.Done();
+            // A closed screen no longer listens for token changes.
+            Assert.IsNull(Field(CurrentToken.Instance, "tokenChanged"));
+            Ui.Expect(Ui.Press("second"));
+            Assert.AreEqual(DialogResult.No, new GetPin(null).ShowDialog());
+            Ui.Done();
+            Assert.IsNull(Field(CurrentToken.Instance, "tokenChanged"));
         }
     }
 

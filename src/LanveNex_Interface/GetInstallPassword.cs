@@ -225,6 +225,7 @@ namespace UiSmartphone.LanveNex_Interface
 				this.menuItemShowPassword.Checked = true;
 			}
 			tbWork.ReadOnly = false;
+			this.passphraseBox.Dispose();
 			this.passphraseBox = tbWork;
 			this.Controls.Add(this.passphraseBox);
 			// Only the new box gets the Enter handler; the old box is no longer in Controls.
