@@ -45,8 +45,8 @@ namespace UiSmartphone
         }
         private void OnKeyPress(object sender, KeyPressEventArgs e)
         {
-            // Character 27 is Escape, treated here the same as cancelling the dialog.
-            if (e.KeyChar == 27)
+            // Escape is treated here the same as cancelling the dialog.
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 e.Handled = true;
                 this.DialogResult = DialogResult.Cancel;

@@ -68,9 +68,8 @@ namespace UiSmartphone
 
 		private void OnKeyPress(object sender, KeyPressEventArgs e)
 		{
-			// 27 is the Escape character. Setting Cancel first makes the Closing handler skip
-			// validation.
-			if (e.KeyChar == 27)
+			// Setting Cancel first makes the Closing handler skip validation.
+			if (e.KeyChar == (char)Keys.Escape)
 			{
 				e.Handled = true;
 				this.DialogResult = DialogResult.Cancel;

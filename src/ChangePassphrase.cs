@@ -107,7 +107,7 @@ namespace UiSmartphone
 
 		private void OnKeyPress(object sender, KeyPressEventArgs e)
 		{
-			if (e.KeyChar == 27)
+			if (e.KeyChar == (char)Keys.Escape)
 			{
 				e.Handled = true;
 				cancelItem_Click(sender, e);

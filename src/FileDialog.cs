@@ -61,7 +61,7 @@ namespace UiSmartphone
         }
         private void OnKeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 27)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 e.Handled = true;
                 this.cancelItem_Click(sender, e);
@@ -284,8 +284,8 @@ namespace UiSmartphone
         }
         private void fileTree_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
         {
-            // Enter (13) acts as OK, matching Escape acting as Cancel.
-            if (e.KeyChar == (char)13)
+            // Enter acts as OK, matching Escape acting as Cancel.
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 this.menuItemOK_Click(sender, null);
             }

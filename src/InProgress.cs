@@ -34,7 +34,7 @@ namespace UiSmartphone
 		{
 			this.parentForm = parentForm;
 			InitializeComponent();
-			// Starts as failed, so only a return of 0 from ctkipInstall marks success.
+			// Starts as failed, so only OK from ctkipInstall marks success.
 			this.installFailed = true;
 			this.installComplete = false;
 			this.activationCode = actCode;
@@ -57,7 +57,7 @@ namespace UiSmartphone
 			InstallWorker installWorker = new InstallWorker(parentForm);
 			// The install runs on the UI thread inside Load. Timer ticks are handled only after it
 			// returns.
-			if (installWorker.ctkipInstall(activationCode, ctkipURL) == 0)
+			if (installWorker.ctkipInstall(activationCode, ctkipURL) == SecIDWrapper.SecIDLib.OK)
 			{
 				installFailed = false;
 			}

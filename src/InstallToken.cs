@@ -135,7 +135,7 @@ namespace UiSmartphone
             KeyPressEventArgs e)
         {
             //catch Escape key
-            if ((int)e.KeyChar == 27)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 e.Handled = true;
                 this.DialogResult = DialogResult.Cancel;

@@ -9,7 +9,8 @@ namespace UiSmartphone
 {
     /// <summary>
     /// Wraps the SecIDLib import calls and makes each imported token current. Callers receive the
-    /// raw library return code, for example 9 when a password is needed or 12 for a duplicate.
+    /// raw library return code, for example ERR_DECRYPT when a password is needed or
+    /// ERR_DUPLICATE_TOKEN for a duplicate.
     /// </summary>
     class InstallWorker
     {
@@ -32,9 +33,9 @@ namespace UiSmartphone
             if (File.Exists(filename) == true)
             {
                 // The import is tried first with an empty password. Encrypted files then produce
-                // code 9, which the callers use to ask for a password.
+                // ERR_DECRYPT, which the callers use to ask for a password.
                 ret = SecIDLib.SecIDAPI_TokenImport(ref handle, filename, pass, errMessage);
-                if (ret != 0)
+                if (ret != SecIDLib.OK)
                 {
                     return ret;
                 }
@@ -51,11 +52,11 @@ namespace UiSmartphone
 
             int handle = 0;
             int ret = SecIDLib.SecIDAPI_TokenImportCTKIP(actCode, prData, url, ref handle);
-            if (ret != 0)
+            if (ret != SecIDLib.OK)
             {
-                // Code 2 gets its own certificate message here. The caller still receives the code
+                // CTKIP_ERROR_CERTAUTH gets its own certificate message here. The caller still receives the code
                 // and may report an error as well.
-                if (ret == 2)
+                if (ret == SecIDLib.CTKIP_ERROR_CERTAUTH)
                 {
                     MessageBox.Show(Properties.Resources.INSTALL_errorCertAuth, Properties.Resources.G_error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -75,7 +76,7 @@ namespace UiSmartphone
                 if (File.Exists(filename) == true)
                 {
                     ret = SecIDLib.SecIDAPI_TokenImport(ref handle, filename, password, errMessage);
-                    if (ret != 0)
+                    if (ret != SecIDLib.OK)
                     {
                         return ret;
                     }
@@ -185,11 +186,11 @@ namespace UiSmartphone
                     int retTokImport = this.installFromFile(file);
 
                     //test if we need a password, prompt if needed
-                    if (9 == retTokImport)
+                    if (SecIDLib.ERR_DECRYPT == retTokImport)
                     {
                         // Retries only after a wrong password and Retry. Any other code shows its
                         // message and breaks out, so the next file is offered.
-                        while (retTokImport != 0)
+                        while (retTokImport != SecIDLib.OK)
                         {
                             Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                             GetInstallPassword pWord = new GetInstallPassword(parentForm);
@@ -205,7 +206,7 @@ namespace UiSmartphone
                                 passphrase = pWord.Passphrase;
                                 pWord.Dispose();
                                 retTokImport = this.installFromFilePwd(file, passphrase);
-                                if (9 == retTokImport)
+                                if (SecIDLib.ERR_DECRYPT == retTokImport)
                                 {
                                     DialogResult ret2 = MessageBox.Show("Incorrect password.", "Password Error.", MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning);
                                     if (ret2 != DialogResult.Cancel)
@@ -219,30 +220,30 @@ namespace UiSmartphone
                                 }
                                 else
                                 {
-                                    // Code 0 ends the while loop through its own condition, so no
+                                    // OK ends the while loop through its own condition, so no
                                     // break is needed here.
-                                    if (0 == retTokImport)
+                                    if (SecIDLib.OK == retTokImport)
                                     {
                                         //display message of info
                                         MessageBox.Show(Path.GetFileName(file) + " installation successful. \nToken name: " + CurrentToken.Instance.Name,
                                             "Token Install", MessageBoxButtons.OK, MessageBoxIcon.Information);
                                     }
-                                    else if (10 == retTokImport)
+                                    else if (SecIDLib.ERR_DB_FULL == retTokImport)
                                     {
                                         MessageBox.Show("Token could not be installed. Maximum number of tokens already installed.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         break;
                                     }
-                                    else if (13 == retTokImport)
+                                    else if (SecIDLib.ERR_DUPLICATE_NICKNAME == retTokImport)
                                     {
                                         MessageBox.Show("Token could not be installed. Token has the same name as a previously installed token.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         break;
                                     }
-                                    else if (12 == retTokImport)
+                                    else if (SecIDLib.ERR_DUPLICATE_TOKEN == retTokImport)
                                     {
                                         MessageBox.Show("This token was already installed.", "Duplicate Token", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         break;
                                     }
-                                    else if (14 == retTokImport)
+                                    else if (SecIDLib.ERR_UNSUPPORTED == retTokImport)
                                     {
                                         MessageBox.Show("Token " + Path.GetFileName(file) + " failed to install.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                         break;
@@ -262,27 +263,27 @@ namespace UiSmartphone
                         }
                     }
                     //test for dublilcates (happens typically on import double-click at own risk)
-                    else if (12 == retTokImport)
+                    else if (SecIDLib.ERR_DUPLICATE_TOKEN == retTokImport)
                     {
                         MessageBox.Show("This token was already installed.", "Duplicate Token", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
-                    else if (11 == retTokImport)
+                    else if (SecIDLib.ERR_WRONG_DEVICE_ID == retTokImport)
                     {
                         MessageBox.Show("Token could not be installed. Token is bound to another device.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
-                    else if (10 == retTokImport)
+                    else if (SecIDLib.ERR_DB_FULL == retTokImport)
                     {
                         MessageBox.Show("Token could not be installed. Maximum number of tokens already installed.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
-                    else if (13 == retTokImport)
+                    else if (SecIDLib.ERR_DUPLICATE_NICKNAME == retTokImport)
                     {
                         MessageBox.Show("Token could not be installed. Token has the same name as a previously installed token.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
-                    else if (14 == retTokImport)
+                    else if (SecIDLib.ERR_UNSUPPORTED == retTokImport)
                     {
                         MessageBox.Show("Token " + Path.GetFileName(file) + " failed to install.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
-                    else if (0 == retTokImport) //there were no problems with the import
+                    else if (SecIDLib.OK == retTokImport) //there were no problems with the import
                     {
                         MessageBox.Show(Path.GetFileName(file) + " installation successful. \nToken name: " + CurrentToken.Instance.Name, 
                             "Token Install", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -112,9 +112,8 @@ namespace UiSmartphone
 
 		private void OnKeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			// Character 27 is Escape, which is treated the same as pressing OK: go back to the
-			// tokencode display.
-			if(e.KeyChar == (char) 27)
+			// Escape is treated the same as pressing OK: go back to the tokencode display.
+			if(e.KeyChar == (char)Keys.Escape)
 			{
 				e.Handled = true;
 				okMenu_Click(sender, e);
@@ -394,7 +393,7 @@ namespace UiSmartphone
 				// after a success.
 				int ret = SecIDLib.SecIDAPI_TokenDelete(tokenIndex);
 				
-				if(ret != 0)
+				if(ret != SecIDLib.OK)
 				{															
 					MessageBox.Show("Could not delete token.", "Delete error",
 						MessageBoxButtons.OK, MessageBoxIcon.Error, 
@@ -578,7 +577,7 @@ namespace UiSmartphone
 					if(current.HasPassword)
 					{
 						int removeVal = removePwd();
-						if(removeVal != 0)
+						if(removeVal != SecIDLib.OK)
 						{
 							DialogResult setVal = setPwdError();
 							if(setVal == DialogResult.Retry)
@@ -602,7 +601,7 @@ namespace UiSmartphone
 							current.Password, 
 							pwdWindow.NewPass);
 								
-						if(setVal != 0)
+						if(setVal != SecIDLib.OK)
 						{
 							DialogResult ret = setPwdError();
 							if(ret == DialogResult.Retry)
@@ -654,14 +653,14 @@ namespace UiSmartphone
 				// An empty new passphrase disables the password. The confirmation message is shown
 				// only when setVal reports success.
 				int setVal = SecIDLib.SecIDAPI_TokenSetPassphrase(selectedTokenIndex(), current.Password, ""); 
-				if(setVal == 0)
+				if(setVal == SecIDLib.OK)
                 MessageBox.Show("Password disabled.", "Confirmation",
 						MessageBoxButtons.OK, MessageBoxIcon.Information, 
 						MessageBoxDefaultButton.Button1);
 				return setVal;
 			} 
 			// A cancelled confirmation counts as success, so no error prompt is shown.
-			return 0;
+			return SecIDLib.OK;
 		}
 
 		private DialogResult setPwdError()
@@ -751,7 +750,7 @@ namespace UiSmartphone
 			{									
 				int ret = SecIDLib.SecIDAPI_TokenSetName(index, ((ChangeName) changeName).NewName);
 				
-				if(ret == 0)
+				if(ret == SecIDLib.OK)
 				{
 					// Shows CurrentToken's name as it reads after SetName. The rename is made on
 					// the selected index.

@@ -669,8 +669,8 @@ namespace UiSmartphone
 
 		private void ShowPasscode_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			// Character 27 is Escape, handled the same as Exit.
-			if ((System.Int16)e.KeyChar == 27) //ESC
+			// Escape is handled the same as Exit.
+			if (e.KeyChar == (char)Keys.Escape)
 			{
 				e.Handled = true;
 				this.exitItem_Click(sender, null);

@@ -154,9 +154,8 @@ namespace UiSmartphone
         /// <param name="e"></param>
         private void OnKeyPress(object sender, KeyPressEventArgs e)
         {
-            // Character 27 is Escape, which cancels the dialog the same way the Cancel menu item
-            // does.
-            if (e.KeyChar == (char)27)
+            // Escape cancels the dialog the same way the Cancel menu item does.
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 e.Handled = true;
                 DialogResult = DialogResult.Cancel;

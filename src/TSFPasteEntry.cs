@@ -83,7 +83,7 @@ namespace UiSmartphone
         
         private void OnKeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)27)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 e.Handled = true;
                 DialogResult = DialogResult.Cancel;

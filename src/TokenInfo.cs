@@ -35,7 +35,7 @@ namespace UiSmartphone
 			// The name and serial come back in preallocated buffers of 160 and 250 characters; a
 			// nonzero return is an error code shown to the user.
 			int returnval = SecIDLib.SecIDAPI_TokenGetInfo(index, stb, sb, ref serial);
-			if(returnval == 0)
+			if(returnval == SecIDLib.OK)
 			{
 				serialNum.Text = sb.ToString();
 				infoLabel.Text = stb.ToString();
@@ -63,7 +63,7 @@ namespace UiSmartphone
 		private void OnKeyPress(object sender, KeyPressEventArgs e)
 		{
 			// Escape closes with Cancel, while the OK item closes with OK.
-			if((Int16)e.KeyChar == 27)//ESC
+			if(e.KeyChar == (char)Keys.Escape)
 			{
 				e.Handled = true;
 				DialogResult = DialogResult.Cancel;

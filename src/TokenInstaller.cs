@@ -249,8 +249,9 @@ namespace UiSmartphone
 
         /// <summary>
         /// Tries the import with an empty passphrase first and asks for a password only when the
-        /// library returns -2 or -9. Return code 12 is treated as a duplicate and ends with CANCEL
-        /// rather than FAIL, so the caller does not ask for the string again.
+        /// library returns PARSETSF_ERR_PASSPHRASE_REQUIRED or PARSETSF_ERR_DECRYPT.
+        /// ERR_DUPLICATE_TOKEN is treated as a duplicate and ends with CANCEL rather than FAIL, so
+        /// the caller does not ask for the string again.
         /// </summary>
         private installReturn doTsfInstall(string tsfString)
         {
@@ -260,10 +261,10 @@ namespace UiSmartphone
 
             do
             {
-                // newHandle is passed by ref and is used only when the return code is 0.
+                // newHandle is passed by ref and is used only when the return code is OK.
                 ret = SecIDLib.SecIDAPI_TokenImportTSF(ref newHandle, tsfString, passphrase);
                 //if successful
-                if (ret == 0)
+                if (ret == SecIDLib.OK)
                 {
                     // Makes the imported token current before the confirmation, because that
                     // message reads its name from CurrentToken.
@@ -272,12 +273,12 @@ namespace UiSmartphone
                     return installReturn.SUCCESS;
                 }
 
-                if (ret == 12)
+                if (ret == SecIDLib.ERR_DUPLICATE_TOKEN)
                 {//Check if a duplicate then
                     MessageBox.Show("This token was already installed.", "Entry Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return installReturn.CANCEL;
                 }
-                if (ret == -2 || ret == -9)
+                if (ret == SecIDLib.PARSETSF_ERR_PASSPHRASE_REQUIRED || ret == SecIDLib.PARSETSF_ERR_DECRYPT)
                 {//test if password is wrong
                     GetInstallPassword pWord = new GetInstallPassword(parent);
                     pWord.SetText("Enter password to complete token installation.");
@@ -305,13 +306,14 @@ namespace UiSmartphone
                     MessageBox.Show("Invalid entry. Try Again.", "Entry Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return installReturn.FAIL;
                 }
-            } while (ret != 0);
+            } while (ret != SecIDLib.OK);
             return installReturn.SUCCESS;
         }
 
         /// <summary>
-        /// Loops on the file picker until the user cancels it or an install ends. Return codes 10
-        /// to 14 and 11 only show a message and then reopen the picker.
+        /// Loops on the file picker until the user cancels it or an install ends. ERR_DB_FULL,
+        /// ERR_WRONG_DEVICE_ID, ERR_DUPLICATE_TOKEN, ERR_DUPLICATE_NICKNAME and ERR_UNSUPPORTED only
+        /// show a message and then reopen the picker.
         /// </summary>
         private installReturn importInstall()
         {
@@ -335,20 +337,20 @@ namespace UiSmartphone
                     int ret = installer.installFromFile(fSelect.FileName);
                     Cursor.Current = System.Windows.Forms.Cursors.Default;
 
-                    if (0 == ret)
+                    if (SecIDLib.OK == ret)
                     {
                         displayConfirmation();
                         return installReturn.SUCCESS;
                     }
-                    else if (9 == ret)
+                    else if (SecIDLib.ERR_DECRYPT == ret)
                     {
                         Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                         GetInstallPassword pWord = new GetInstallPassword(parent);
                         pWord.Filename = fSelect.FileName;
-                        // Return code 9 from the file import means a password is needed. The
+                        // ERR_DECRYPT from the file import means a password is needed. The
                         // password dialog reopens until validation passes or the user cancels, and
                         // a wrong password offers Retry or Cancel.
-                        while (ret != 0)
+                        while (ret != SecIDLib.OK)
                         {
                             DialogResult passResult;
                             do
@@ -361,12 +363,12 @@ namespace UiSmartphone
                                 Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
                                 ret = installer.installFromFilePwd(fSelect.FileName, pWord.Passphrase);
                                 Cursor.Current = System.Windows.Forms.Cursors.Default;
-                                if (0 == ret)
+                                if (SecIDLib.OK == ret)
                                 {
                                     displayConfirmation();
                                     return installReturn.SUCCESS;
                                 }
-                                else if (9 == ret)
+                                else if (SecIDLib.ERR_DECRYPT == ret)
                                 {
                                     if (DialogResult.Cancel == displayPasswordIncorrect())
                                     {
@@ -375,8 +377,8 @@ namespace UiSmartphone
                                 }
                                 else
                                 {
-                                    // Any code other than 0 or 9 after a password attempt ends
-                                    // with CANCEL instead of reopening the picker.
+                                    // Any code other than OK or ERR_DECRYPT after a password
+                                    // attempt ends with CANCEL instead of reopening the picker.
                                     displayInstallError("");
                                     return installReturn.CANCEL;
                                 }
@@ -387,23 +389,23 @@ namespace UiSmartphone
                             }
                         }
                     }
-                    else if (11 == ret)
+                    else if (SecIDLib.ERR_WRONG_DEVICE_ID == ret)
                     {
                         displayInstallError(" Token is bound to another device.");
                     }
-                    else if (12 == ret)
+                    else if (SecIDLib.ERR_DUPLICATE_TOKEN == ret)
                     {
                         MessageBox.Show(System.IO.Path.GetFileName(fSelect.FileName) + " is a duplicate token. Token not installed.", "Duplicate Token", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
-                    else if (13 == ret)
+                    else if (SecIDLib.ERR_DUPLICATE_NICKNAME == ret)
                     {
                         MessageBox.Show("Token could not be installed.  Token has the same name as a previously installed token.", "Duplicate Token", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
-                    else if (10 == ret)
+                    else if (SecIDLib.ERR_DB_FULL == ret)
                     {
                         MessageBox.Show("Token could not be installed. Maximum number of tokens already installed.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
-                    else if (14 == ret)
+                    else if (SecIDLib.ERR_UNSUPPORTED == ret)
                     {
                         MessageBox.Show("Token " + System.IO.Path.GetFileName(fSelect.FileName) + " failed to install.", "Install Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
