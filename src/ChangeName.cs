@@ -192,15 +192,13 @@ namespace UiSmartphone
 		/// </summary>
 		private bool validateEntry()
 		{
-			string newName = this.newNameBox.Text;
-			newName = newName.Trim();
+			string newName = this.newNameBox.Text.Trim();
 			this.newNameBox.Text = newName;
 			if (newName.Length == 0)
 			{
 				MessageBox.Show("Token name cannot be blank.", "Name Error", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
 				return false;
 			}
-			ConfigProvider provider = ConfigProvider.Instance;
 			if (newName == "demo")
 			{
 				MessageBox.Show("Cannot change name to 'demo'.", "Name Error", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);

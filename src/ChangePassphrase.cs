@@ -355,8 +355,8 @@ namespace UiSmartphone
 
 			if (!menuItemShowPassword.Checked)
 			{
-				txtbox_newPass.PasswordChar = Char.Parse("*");
-				txtbox_confirmNew.PasswordChar = Char.Parse("*");
+				txtbox_newPass.PasswordChar = '*';
+				txtbox_confirmNew.PasswordChar = '*';
 			}
 
 			newPassBox.Dispose();

@@ -187,10 +187,8 @@ namespace UiSmartphone
         }
         internal string GetPasscode(string PIN, ref int seconds)
         {
-            string defaultLastPass = "passcode";
-            StringBuilder passcode = new StringBuilder(defaultLastPass);
-            int includePin = 0;
-            int retVal = SecIDWrapper.SecIDLib.SecIDAPI_GetPasscode(index, password, includePin, PIN,
+            StringBuilder passcode = new StringBuilder("passcode");
+            int retVal = SecIDWrapper.SecIDLib.SecIDAPI_GetPasscode(index, password, 0, PIN,
                     passcode, ref seconds);
             // Failure yields an empty string rather than the buffer's starting text.
             if (retVal != SecIDWrapper.SecIDLib.OK)

@@ -348,7 +348,6 @@ namespace UiSmartphone
 
         public static bool ValidatePasswordText(String pwd)
         {
-            CurrentToken ct = CurrentToken.Instance;
             // Accepts 1 to 20 word or whitespace characters, matching the box's MaxLength of 20;
             // an empty string fails.
             Match m = Regex.Match(pwd, @"^[\w\s]{1,20}$");

@@ -44,21 +44,20 @@ namespace UiSmartphone
 		/// </summary>
 		private void StateLoop()
 		{
-			Form formTmp;
+			Form form;
 
 			do
 			{
 				CurrentToken.Instance.ResetEvent();
-				formTmp = State.Instance.CurrentForm;
-				formTmp.ShowDialog();
-			} while (formTmp.DialogResult != DialogResult.Abort);
+				form = State.Instance.CurrentForm;
+				form.ShowDialog();
+			} while (form.DialogResult != DialogResult.Abort);
 		}
 
 		private void InitialHiddenForm_Load(object sender, EventArgs e)
 		{
 			int licenseStatus = 0;
-			int ret = 0;
-			ret = SecIDLib.SecIDAPI_GetLicenseStatus(ref licenseStatus);
+			int ret = SecIDLib.SecIDAPI_GetLicenseStatus(ref licenseStatus);
 			// The licence screen is shown when the status is 0 or when the status query itself
 			// fails.
 			if (ret == SecIDLib.OK)
@@ -92,11 +91,8 @@ namespace UiSmartphone
 			// goes on to the demo and installer checks.
 			if (this.tknWorker.getTknCount() > 1)
 			{
-				int tmpIdx;
-
 				// More than one token exists
-				tmpIdx = tknWorker.getActiveTokenIndex();
-				CurrentToken.Instance.changeToken(tmpIdx);
+				CurrentToken.Instance.changeToken(tknWorker.getActiveTokenIndex());
 				this.ShowTokenCode();
 				// Every startup path ends in Application.Exit once its screens close.
 				Application.Exit();
@@ -105,10 +101,7 @@ namespace UiSmartphone
 
 			if (config.DemoEnabled)
 			{
-				int tmpIdx;
-
-				tmpIdx = tknWorker.getActiveTokenIndex();
-				CurrentToken.Instance.changeToken(tmpIdx);
+				CurrentToken.Instance.changeToken(tknWorker.getActiveTokenIndex());
 				MessageBox.Show("Application is in demo mode. To authenticate you must install a token.", "Demo mode",
 					MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 				this.ShowTokenCode();
@@ -121,9 +114,7 @@ namespace UiSmartphone
 			// screen follows only on a successful install.
 			if (this.userInstallPossible())
 			{
-				TokenInstaller.installReturn instResult;
-				instResult = TokenInstaller.InstallerLoop();
-				if (instResult == TokenInstaller.installReturn.SUCCESS)
+				if (TokenInstaller.InstallerLoop() == TokenInstaller.installReturn.SUCCESS)
 				{
 					ShowTokenCode();
 				}
@@ -139,9 +130,7 @@ namespace UiSmartphone
 
 		private void ShowTokenCode()
 		{
-			Form tmpForm;
-			tmpForm = new ShowPasscode();
-			this.state.CurrentForm = tmpForm;
+			this.state.CurrentForm = new ShowPasscode();
 			this.StateLoop();
 		}
 

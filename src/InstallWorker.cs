@@ -21,12 +21,10 @@ namespace UiSmartphone
             this.parentForm = parentForm;
         }
 
-        internal int installFromFile(string name)
+        internal int installFromFile(string filename)
         {
             int handle = 0;
             int ret = SecIDLib.ERR_FILE_NOT_FOUND;
-            string pass = "";
-            string filename = name;
 
             StringBuilder errMessage = new StringBuilder();
             // When the file does not exist the library is not called and ERR_FILE_NOT_FOUND is returned.
@@ -34,13 +32,12 @@ namespace UiSmartphone
             {
                 // The import is tried first with an empty password. Encrypted files then produce
                 // ERR_DECRYPT, which the callers use to ask for a password.
-                ret = SecIDLib.SecIDAPI_TokenImport(ref handle, filename, pass, errMessage);
+                ret = SecIDLib.SecIDAPI_TokenImport(ref handle, filename, "", errMessage);
                 if (ret != SecIDLib.OK)
                 {
                     return ret;
                 }
-                CurrentToken currentToken = CurrentToken.Instance;
-                currentToken.changeToken(handle);
+                CurrentToken.Instance.changeToken(handle);
             }
             return ret;
         }
@@ -62,8 +59,7 @@ namespace UiSmartphone
                 }
                 return ret;
             }
-            CurrentToken currentToken = CurrentToken.Instance;
-            currentToken.changeToken(handle);
+            CurrentToken.Instance.changeToken(handle);
             return ret;
         }
         // Install using passphrase
@@ -80,8 +76,7 @@ namespace UiSmartphone
                     {
                         return ret;
                     }
-                    CurrentToken currentToken = CurrentToken.Instance;
-                    currentToken.changeToken(handle);
+                    CurrentToken.Instance.changeToken(handle);
                 }
                 return ret;
             }

@@ -131,9 +131,7 @@ namespace UiSmartphone
 				if(DialogResult == DialogResult.OK || DialogResult == DialogResult.None)
 				{
                     Cursor.Current = Cursors.WaitCursor;
-					ShowPasscode showp = new ShowPasscode();
-					
-					State.Instance.CurrentForm = showp;
+					State.Instance.CurrentForm = new ShowPasscode();
 				}
 			}
 		}
@@ -632,7 +630,6 @@ namespace UiSmartphone
 						}
 					}
 				}
-				string name = CurrentToken.Instance.Name;
 			}
 			SetNextState(new Management());
 		}
@@ -665,11 +662,9 @@ namespace UiSmartphone
 
 		private DialogResult setPwdError()
 		{
-			DialogResult ret = MessageBox.Show("Error changing password settings.", 
+			return MessageBox.Show("Error changing password settings.", 
 				"Setting Error", MessageBoxButtons.RetryCancel, MessageBoxIcon.Error, 
 				MessageBoxDefaultButton.Button1);			           
-
-			return ret;
 		}
 
 		// Close this window and go back to the tokencode display window.
@@ -743,12 +738,12 @@ namespace UiSmartphone
 			// was selected at that moment.
 			int index = selectedTokenIndex();
 			Cursor.Current = Cursors.WaitCursor;
-			Form changeName = new ChangeName(this);
+			ChangeName changeName = new ChangeName(this);
 			DialogResult val = changeName.ShowDialog();
 
 			if(val == DialogResult.OK)
 			{									
-				int ret = SecIDLib.SecIDAPI_TokenSetName(index, ((ChangeName) changeName).NewName);
+				int ret = SecIDLib.SecIDAPI_TokenSetName(index, changeName.NewName);
 				
 				if(ret == SecIDLib.OK)
 				{

@@ -13,7 +13,6 @@ namespace UiSmartphone
             // below uses the designed 176 by 180 size.
             Width = ClientSize.Width;
             Height = ClientSize.Height;
-            installer = new InstallWorker(this);
 
             readLabel.Text = Properties.Resources.LIC_read;
             accepted = false;
@@ -136,7 +135,6 @@ namespace UiSmartphone
 
         #endregion
 
-        private InstallWorker installer;
         private System.Windows.Forms.MainMenu mainMenu1;
         private System.Windows.Forms.MenuItem acceptMenu;
         public System.Windows.Forms.MenuItem rejectMenu;

@@ -72,7 +72,6 @@ namespace UiSmartphone
 			pinEntryLabel.Width = halfWidth;
 			this.Load += new EventHandler(Form1_Load);
 			updateHandler = new EventHandler(UpdateProgressBar);
-			timeZero.Subtract(timeZero);
 			Closing+=new CancelEventHandler(ShowPasscode_Closing);
 			
 		}
@@ -140,11 +139,10 @@ namespace UiSmartphone
 		/// </summary>
 		private void regenerateMenu()
 		{
-			TokenMenuFactory TknMenu = new TokenMenuFactory();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.exitItem = new System.Windows.Forms.MenuItem();
 			this.menuItem = new System.Windows.Forms.MenuItem();
-			this.tokenListItem = TknMenu.getTknMenu();
+			this.tokenListItem = new TokenMenuFactory().getTknMenu();
 			this.manageItem = new System.Windows.Forms.MenuItem();
 			this.copyItem = new System.Windows.Forms.MenuItem();
 			if(currentTkn.HasPIN)
@@ -242,13 +240,12 @@ namespace UiSmartphone
 			bool success = false;
 			countdownTimer.Enabled = false;
 			ResolvePasscodeLabelText();
-			TokenWorker tworker = new TokenWorker();
 			Cursor.Current = Cursors.Default;
 			// Loops until password and PIN are accepted; a failed validation throws and the dialog
 			// is shown again. If no token exists the form closes with Abort.
 			while(!success)
 			{
-				if(tworker.getTknCount() > 0)
+				if(worker.getTknCount() > 0)
 				{
 					try
 					{
@@ -557,8 +554,7 @@ namespace UiSmartphone
 			currentTkn.Pin = "";
 			DisableEvents();
 			Cursor.Current =  Cursors.WaitCursor;
-			Form mgmt = new Management();
-			State.Instance.CurrentForm = mgmt;
+			State.Instance.CurrentForm = new Management();
 			DialogResult = DialogResult.OK;
 			Close();
 		}
@@ -643,8 +639,7 @@ namespace UiSmartphone
 					break;
 			}
 			Cursor.Current =  Cursors.WaitCursor;
-			ShowPasscode newForm = new ShowPasscode();
-			State.Instance.CurrentForm = newForm;
+			State.Instance.CurrentForm = new ShowPasscode();
 			DialogResult = DialogResult.OK;
 			Close();
 		}

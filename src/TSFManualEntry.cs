@@ -77,10 +77,7 @@ namespace UiSmartphone
                         else
                         {
                             current.Text = tsfRecord.Substring(length, current.MaxLength);
-                            int oldLength = current.MaxLength;
-                            // The post-increment changes only the local copy after its value has
-                            // been added, so the offset moves by exactly MaxLength.
-                            length += oldLength++;
+                            length += current.MaxLength;
                         }
                     }
                 }
@@ -187,10 +184,6 @@ namespace UiSmartphone
             {
                 Label tempLabel = new Label();
                 TextBox tempTbox = new TextBox();
-                // These two controls are created on every pass but never added to the panel; the
-                // real check-digit controls are made after the loop.
-                Label checkLabel = new Label();
-                TextBox checkBox = new TextBox();
 
                 // Row i has its box at 102 + 28·i, so row 0 is at 102 and row 15 at 522.
                 int tboxPos = tboxTop + i * (lineWidth + 4);
