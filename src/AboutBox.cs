@@ -23,7 +23,7 @@ namespace UiSmartphone
         private MenuItem doneMenu;
         private Label line4Label;
         private Form parentForm;
-        private MenuItem menuItem1;
+        private MenuItem moreItem;
 
         #region defaultMethods
         internal AboutBox(Form parentForm)
@@ -67,7 +67,7 @@ namespace UiSmartphone
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
             this.doneMenu = new System.Windows.Forms.MenuItem();
             this.line4Label = new System.Windows.Forms.Label();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.moreItem = new System.Windows.Forms.MenuItem();
             // 
             // logoBox
             // 
@@ -105,7 +105,7 @@ namespace UiSmartphone
             // mainMenu1
             // 
             this.mainMenu1.MenuItems.Add(this.doneMenu);
-            this.mainMenu1.MenuItems.Add(menuItem1);
+            this.mainMenu1.MenuItems.Add(moreItem);
             // 
             // doneMenu
             // 
@@ -119,8 +119,8 @@ namespace UiSmartphone
             this.line4Label.Size = new System.Drawing.Size(168, 24);
             this.line4Label.Text = "All Rights Reserved.";
 
-            this.menuItem1.Text = "More";
-            this.menuItem1.Click += new EventHandler(menuItem1_Click);
+            this.moreItem.Text = "More";
+            this.moreItem.Click += new EventHandler(moreItem_Click);
             this.ClientSize = new System.Drawing.Size(176, 180);
             this.Controls.Add(this.line4Label);
             this.Controls.Add(this.line1Label);
@@ -157,7 +157,7 @@ namespace UiSmartphone
                 this.parentForm.Show();
         }
 
-        private void menuItem1_Click(object sender, EventArgs e)
+        private void moreItem_Click(object sender, EventArgs e)
         {
             // The capacity of 256 gives the native call room to write the device ID into the
             // buffer.

@@ -16,7 +16,7 @@ namespace UiSmartphone
 	{
 		private System.Windows.Forms.Label descriptionLabel;
 		private System.Windows.Forms.TextBox newNameBox;
-		private System.Windows.Forms.PictureBox pictureBox1;
+		private System.Windows.Forms.PictureBox logoBox;
 		private System.Windows.Forms.MenuItem doneItem;
 		private System.Windows.Forms.MenuItem menuItem;
 		private CurrentToken currentTkn;
@@ -36,8 +36,8 @@ namespace UiSmartphone
 			
 			int actualWidth = this.Width;
 			currentTkn = CurrentToken.Instance;
-            pictureBox1.Image = LogoGetter.Instance.Logo;
-            this.pictureBox1.Size = new Size(actualWidth - 4, 26);
+            logoBox.Image = LogoGetter.Instance.Logo;
+            this.logoBox.Size = new Size(actualWidth - 4, 26);
 
 			
 			this.tokenNameLabel.Width = this.ClientSize.Width;
@@ -118,7 +118,7 @@ namespace UiSmartphone
 			this.cancelItem = new System.Windows.Forms.MenuItem();
 			this.descriptionLabel = new System.Windows.Forms.Label();
 			this.newNameBox = new System.Windows.Forms.TextBox();
-			this.pictureBox1 = new System.Windows.Forms.PictureBox();
+			this.logoBox = new System.Windows.Forms.PictureBox();
 			this.tokenNameLabel = new System.Windows.Forms.Label();
 
 			// 
@@ -157,10 +157,10 @@ namespace UiSmartphone
 			this.newNameBox.Size = new System.Drawing.Size(169, 21);
 			this.newNameBox.Text = "newNameBox";
 			// 
-			// pictureBox1
+			// logoBox
 			// 
-            this.pictureBox1.Location = new System.Drawing.Point(4, 0);
-			this.pictureBox1.Size = new System.Drawing.Size(234, 26);
+            this.logoBox.Location = new System.Drawing.Point(4, 0);
+			this.logoBox.Size = new System.Drawing.Size(234, 26);
 			// 
 			// tokenNameLabel
 			// 
@@ -173,7 +173,7 @@ namespace UiSmartphone
 			// 
 			this.ClientSize = new System.Drawing.Size(176, 180);
 			this.Controls.Add(this.tokenNameLabel);
-			this.Controls.Add(this.pictureBox1);
+			this.Controls.Add(this.logoBox);
 			this.Controls.Add(this.newNameBox);
 			this.Controls.Add(this.descriptionLabel);
 			this.Menu = this.mainMenu1;

@@ -175,7 +175,7 @@ namespace UiSmartphone
 			this.menuItem.MenuItems.Add(this.helpItem);
 			this.menuItem.Text = "Menu";
 			this.menuItemShowPassword.Text = "Show Password";
-			this.menuItemShowPassword.Click += new EventHandler(showPasscodeMenuItemClicked);
+			this.menuItemShowPassword.Click += new EventHandler(menuItemShowPassword_Click);
 			this.cancelItem.Text = "Cancel";
 			this.cancelItem.Click += new System.EventHandler(this.cancelItem_Click);
 			this.helpItem.Text = "Help";
@@ -334,7 +334,7 @@ namespace UiSmartphone
 		/// PasswordChar is changed by swapping in fresh TextBoxes that copy the location, length
 		/// limit and text. The fields are repointed so NewPass and ConfirmPass read the new boxes.
 		/// </summary>
-		private void showPasscodeMenuItemClicked(object sender, EventArgs e)
+		private void menuItemShowPassword_Click(object sender, EventArgs e)
 		{
 			menuItemShowPassword.Checked = !menuItemShowPassword.Checked;
 			mainPanel.Controls.Remove(newPassBox);

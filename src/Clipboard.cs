@@ -45,9 +45,9 @@ namespace UiSmartphone {
         public static string GetClipboardText(IntPtr hWnd) {
             Win32.OpenClipboard(hWnd);
             IntPtr p = Win32.GetClipboardData((uint)unicodeFormat);
-            string x = Marshal.PtrToStringUni(p);
+            string text = Marshal.PtrToStringUni(p);
             Win32.CloseClipboard();
-            return x;
+            return text;
         }
 
         /// <summary>

@@ -73,10 +73,10 @@ namespace UiSmartphone
 			// assumed to be a Smartphone.
 			try
 			{
-				StringBuilder SBPlatformName = new StringBuilder(256);
-				if (Win32.SysParamAsString(257, SBPlatformName.Capacity, SBPlatformName, 0) != 0)
+				StringBuilder platformName = new StringBuilder(256);
+				if (Win32.SysParamAsString(257, platformName.Capacity, platformName, 0) != 0)
 				{
-					if (SBPlatformName.ToString() == "SmartPhone")
+					if (platformName.ToString() == "SmartPhone")
 					{
 						appSettings["isSmartphone"] = "true";
 					}

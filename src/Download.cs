@@ -50,8 +50,8 @@ namespace UiSmartphone
             // accepts letters.
             InputMode.SetInputMode( actCodeBox, InputMode.InputType.Numbers );
 
-            pictureBox1.Image = LogoGetter.Instance.Logo;
-            pictureBox1.Size = new Size( deviceWidth - 4, 26 );
+            logoBox.Image = LogoGetter.Instance.Logo;
+            logoBox.Size = new Size( deviceWidth - 4, 26 );
 
             menuItem.Text = Properties.Resources.G_menu;
             pasteItem.Text = Properties.Resources.G_paste;
@@ -166,7 +166,7 @@ namespace UiSmartphone
             urlLabel = new System.Windows.Forms.Label();
             urlBox = new System.Windows.Forms.TextBox();
             actCodeBox = new System.Windows.Forms.TextBox();
-            pictureBox1 = new System.Windows.Forms.PictureBox();
+            logoBox = new System.Windows.Forms.PictureBox();
             titleLabel = new System.Windows.Forms.Label();
             // 
             // mainMenu1
@@ -253,10 +253,10 @@ namespace UiSmartphone
             this.actCodeBox.Size = new System.Drawing.Size( 234, 21 );
             this.actCodeBox.Text = "actCodeBox";
             // 
-            // pictureBox1
+            // logoBox
             // 
-            this.pictureBox1.Location = new System.Drawing.Point( 4, 0 );
-            this.pictureBox1.Size = new System.Drawing.Size( 233, 26 );
+            this.logoBox.Location = new System.Drawing.Point( 4, 0 );
+            this.logoBox.Size = new System.Drawing.Size( 233, 26 );
             // 
             // titleLabel
             // 
@@ -268,7 +268,7 @@ namespace UiSmartphone
             // 
             this.ClientSize = new System.Drawing.Size( 176, 180 );
             this.Controls.Add( this.titleLabel );
-            this.Controls.Add( this.pictureBox1 );
+            this.Controls.Add( this.logoBox );
             this.Controls.Add( this.actCodeBox );
             this.Controls.Add( this.urlBox );
             this.Controls.Add( this.urlLabel );
@@ -317,8 +317,8 @@ namespace UiSmartphone
             {
                 // The limit of 25 matches the MaxLength of actCodeBox, and only ASCII letters and
                 // digits pass.
-                Regex ActCodeRegex = new Regex( @"^[0-9A-Za-z]{1,25}$" );
-                if ( !ActCodeRegex.IsMatch( actCodeBox.Text ) )
+                Regex actCodeRegex = new Regex( @"^[0-9A-Za-z]{1,25}$" );
+                if ( !actCodeRegex.IsMatch( actCodeBox.Text ) )
                 {
                     showError( "Activation code must be between 1 and 25 alphanumeric characters." );
                     actCodeBox.Focus();
@@ -337,8 +337,8 @@ namespace UiSmartphone
             {
                 // This comparison copy is lowercased so the prefix test does not depend on case.
                 // The box text itself is only changed by MakeUrlFrontLowercase.
-                string lowerboy = urlBox.Text.ToLower();
-                if ( !lowerboy.StartsWith( "http://" ) && !lowerboy.StartsWith( "https://" ) )
+                string lowerUrl = urlBox.Text.ToLower();
+                if ( !lowerUrl.StartsWith( "http://" ) && !lowerUrl.StartsWith( "https://" ) )
                 {
                     showError( "Download URL must start with http:// or https://" );
                     urlBox.Focus();
@@ -346,13 +346,13 @@ namespace UiSmartphone
                 }
                 else
                 {
-                    if ( ( lowerboy.StartsWith( "http://" ) ) && ( lowerboy.Length == 7 ) )
+                    if ( ( lowerUrl.StartsWith( "http://" ) ) && ( lowerUrl.Length == 7 ) )
                     {
                         showError( "Download URL is not valid." );
                         urlBox.Focus();
                         return false;
                     }
-                    if ( ( lowerboy.StartsWith( "https://" ) ) && ( lowerboy.Length == 8 ) )
+                    if ( ( lowerUrl.StartsWith( "https://" ) ) && ( lowerUrl.Length == 8 ) )
                     {
                         showError( "Download URL is not valid." );
                         urlBox.Focus();
@@ -587,7 +587,7 @@ namespace UiSmartphone
 
         private ConfigProvider config;
 
-        private PictureBox pictureBox1;
+        private PictureBox logoBox;
         private Label titleLabel;
         private MenuItem menuItem;
         private MenuItem pasteItem;

@@ -15,7 +15,7 @@ namespace UiSmartphone
     public class FileDialog : Form
     {
         /// <summary>
-        /// Indexes into imageList2 in the order the constructor adds images: open folder, folder,
+        /// Indexes into imageList in the order the constructor adds images: open folder, folder,
         /// token file. The two must stay in the same order.
         /// </summary>
         private const int icoOpen = 0;
@@ -24,7 +24,7 @@ namespace UiSmartphone
         private string pathName;
         private TreeView fileTree;
         private MenuItem menuItemOk;
-        private ImageList imageList2;
+        private ImageList imageList;
         private MenuItem menuItem;
         private Form parentForm;
         private MenuItem cancelItem;
@@ -50,9 +50,9 @@ namespace UiSmartphone
         {
             this.parentForm = parentForm;
             this.InitializeComponent();
-            this.imageList2.Images.Add(Resources.OpenFolder_16);
-            this.imageList2.Images.Add(Resources.Folder_16);
-            this.imageList2.Images.Add(Resources._16rsa);
+            this.imageList.Images.Add(Resources.OpenFolder_16);
+            this.imageList.Images.Add(Resources.Folder_16);
+            this.imageList.Images.Add(Resources._16rsa);
             this.fileTree.Width = this.ClientSize.Width;
             this.fileTree.Height = this.ClientSize.Height;
             // The tree holds the focus, so the form sees Escape only ahead of it.
@@ -71,7 +71,7 @@ namespace UiSmartphone
         {
             // The image list is no child control, so it is released here.
             if (disposing)
-                imageList2.Dispose();
+                imageList.Dispose();
             base.Dispose(disposing);
         }
         #region Component Designer generated code
@@ -85,7 +85,7 @@ namespace UiSmartphone
             this.menuItemOk = new System.Windows.Forms.MenuItem();
             this.menuItem = new System.Windows.Forms.MenuItem();
             this.fileTree = new System.Windows.Forms.TreeView();
-            this.imageList2 = new System.Windows.Forms.ImageList();
+            this.imageList = new System.Windows.Forms.ImageList();
             this.cancelItem = new System.Windows.Forms.MenuItem();
             this.helpItem = new System.Windows.Forms.MenuItem();
             // 
@@ -108,18 +108,18 @@ namespace UiSmartphone
             // fileTree
             // 
             this.fileTree.ImageIndex = 0;
-            this.fileTree.ImageList = this.imageList2;
+            this.fileTree.ImageList = this.imageList;
             this.fileTree.Indent = 20;
             this.fileTree.Location = new System.Drawing.Point(0, 0);
             this.fileTree.SelectedImageIndex = 0;
             this.fileTree.Size = new System.Drawing.Size(176, 180);
-            this.fileTree.BeforeExpand += new System.Windows.Forms.TreeViewCancelEventHandler(this.treeView1_BeforeExpand);
-            this.fileTree.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeView1_AfterSelect);
+            this.fileTree.BeforeExpand += new System.Windows.Forms.TreeViewCancelEventHandler(this.fileTree_BeforeExpand);
+            this.fileTree.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.fileTree_AfterSelect);
             this.fileTree.KeyPress += new KeyPressEventHandler(this.fileTree_KeyPress);
             // 
-            // imageList2
+            // imageList
             // 
-            this.imageList2.ImageSize = new System.Drawing.Size(16, 16);
+            this.imageList.ImageSize = new System.Drawing.Size(16, 16);
 
             this.cancelItem.Text = "Cancel";
             this.cancelItem.Click += new System.EventHandler(this.cancelItem_Click);
@@ -133,7 +133,7 @@ namespace UiSmartphone
             this.Menu = this.mainMenu1;
             this.Text = "DraneRix";
             this.Closing += new System.ComponentModel.CancelEventHandler(this.FileDialog_Closing);
-            this.Load += new System.EventHandler(this.Tree_Load);
+            this.Load += new System.EventHandler(this.FileDialog_Load);
 
 
 
@@ -161,20 +161,20 @@ namespace UiSmartphone
         
         private void displayChildNodes(TreeNode parentNode)
         {
-            DirectoryInfo FS = new DirectoryInfo(stripExtraSlash(parentNode.FullPath));
-            FileDialog.ExpandFolders(parentNode, FS);
-            FileDialog.ExpandFiles(parentNode, FS);
+            DirectoryInfo folder = new DirectoryInfo(stripExtraSlash(parentNode.FullPath));
+            FileDialog.ExpandFolders(parentNode, folder);
+            FileDialog.ExpandFiles(parentNode, folder);
         }
 
-        private static void ExpandFolders(TreeNode parentNode, DirectoryInfo FS)
+        private static void ExpandFolders(TreeNode parentNode, DirectoryInfo folder)
         {
             try
             {
                 TreeNode childNode;
-                foreach (DirectoryInfo FSChild in FS.GetDirectories())
+                foreach (DirectoryInfo entry in folder.GetDirectories())
                 {
                     childNode = new TreeNode();
-                    childNode.Text = FSChild.Name;
+                    childNode.Text = entry.Name;
                     childNode.ImageIndex = icoClose;
                     childNode.SelectedImageIndex = icoOpen;
                     parentNode.Nodes.Add(childNode);
@@ -189,19 +189,19 @@ namespace UiSmartphone
             }
         }
 
-        private static void ExpandFiles(TreeNode parentNode, DirectoryInfo FS)
+        private static void ExpandFiles(TreeNode parentNode, DirectoryInfo folder)
         {
             try
             {
                 TreeNode childNode;
-                foreach (FileInfo FSChild in FS.GetFiles())
+                foreach (FileInfo entry in folder.GetFiles())
                 {
                     // Only names ending in .sdtid are listed, compared case-insensitively through
                     // ToLower.
-                    if (FSChild.Name.ToLower().EndsWith(".sdtid"))
+                    if (entry.Name.ToLower().EndsWith(".sdtid"))
                     {
                         childNode = new TreeNode();
-                        childNode.Text = FSChild.Name;
+                        childNode.Text = entry.Name;
                         childNode.ImageIndex = icoFile;
                         childNode.SelectedImageIndex = icoFile;
                         parentNode.Nodes.Add(childNode);
@@ -215,7 +215,7 @@ namespace UiSmartphone
         }
 
        
-        private void Tree_Load(Object sender, EventArgs e)
+        private void FileDialog_Load(Object sender, EventArgs e)
         {
             TreeNode rootNode = new TreeNode();
             try
@@ -238,7 +238,7 @@ namespace UiSmartphone
             Cursor.Current = Cursors.Default;
         }
 
-        private void treeView1_BeforeExpand(object sender, TreeViewCancelEventArgs e)
+        private void fileTree_BeforeExpand(object sender, TreeViewCancelEventArgs e)
         {
             // File nodes are never expanded.
             if (e.Node.ImageIndex == icoFile)
@@ -272,7 +272,7 @@ namespace UiSmartphone
             }
         }
 
-        private void treeView1_AfterSelect(object sender, TreeViewEventArgs e)
+        private void fileTree_AfterSelect(object sender, TreeViewEventArgs e)
         {
             this.pathName = stripExtraSlash(this.fileTree.SelectedNode.FullPath);
         }

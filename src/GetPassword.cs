@@ -45,7 +45,7 @@ namespace UiSmartphone
             currTkn = CurrentToken.Instance;
             passphraseBox.Focus();
             this.Load += new EventHandler(GetPassword_Load);
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.GetPassphrase_Closing);
+            this.Closing += new System.ComponentModel.CancelEventHandler(this.GetPassword_Closing);
             tokenNameLabel.Text = currTkn.Name;
             tokenNameLabel.Font = new Font("Tahoma", 9, FontStyle.Bold);
             okMenu.Text = Properties.Resources.G_ok;
@@ -102,7 +102,7 @@ namespace UiSmartphone
         void GetPassword_Load(object sender, EventArgs e)
         {
             // The parent is hidden while this screen is up and shown again in
-            // GetPassphrase_Closing.
+            // GetPassword_Closing.
             if(parentForm != null) parentForm.Hide();
             this.RegenerateMenu();
             Cursor.Current = Cursors.Default; 
@@ -410,9 +410,9 @@ namespace UiSmartphone
         void helpAbout_Click(object sender, EventArgs e)
         {
             Cursor.Current = Cursors.WaitCursor;
-            Form fBox = new AboutBox(this);
-            fBox.ShowDialog();
-            fBox.Dispose();
+            Form aboutBox = new AboutBox(this);
+            aboutBox.ShowDialog();
+            aboutBox.Dispose();
             this.BringToFront();
             // Refocuses the password box after the modal About box returns.
             this.passphraseBox.Enabled = true;
@@ -432,7 +432,7 @@ namespace UiSmartphone
             this.DialogResult = DialogResult.OK;
             this.Close();
         }
-        void GetPassphrase_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        void GetPassword_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (parentForm != null)
                 parentForm.Show();

@@ -263,9 +263,9 @@ namespace UiSmartphone
         void helpAbout_Click(object sender, EventArgs e)
         {
             Cursor.Current = Cursors.WaitCursor;
-            Form fBox = new AboutBox(this);
-            fBox.ShowDialog();
-            fBox.Dispose();
+            Form aboutBox = new AboutBox(this);
+            aboutBox.ShowDialog();
+            aboutBox.Dispose();
             this.pinBox.Focus();
         }
 

@@ -41,23 +41,23 @@ namespace UiSmartphone
                 tsfPasteInstallItem = new ListViewItem(Properties.Resources.INSTALL_paste); 
             }
 
-            impLV.Items.Clear();
+            methodList.Items.Clear();
             if (config.CtkipAllowed == true)
-                impLV.Items.Add(ctkipInstallItem);
+                methodList.Items.Add(ctkipInstallItem);
             if (config.FileAllowed == true)
-                impLV.Items.Add(fileInstallItem);
+                methodList.Items.Add(fileInstallItem);
             // The paste entry exists only on non-smartphone devices, so on a smartphone it is left
             // null and is never added.
             if (config.TsfAllowed == true)
             {
                 if (!config.IsSmartphone)
-                    impLV.Items.Add(tsfPasteInstallItem);
-                impLV.Items.Add(tsfManualInstallItem);
+                    methodList.Items.Add(tsfPasteInstallItem);
+                methodList.Items.Add(tsfManualInstallItem);
             }
             // At least one install method must be allowed in the config. An empty list makes
             // Items[0] throw.
-            impLV.Items[0].Selected = true;
-            impLV.Items[0].Focused = true;
+            methodList.Items[0].Selected = true;
+            methodList.Items[0].Focused = true;
 
             KeyPress += new KeyPressEventHandler(OnKeyPress);
         }
@@ -126,8 +126,8 @@ namespace UiSmartphone
             // The list is given seven eighths of the form width. For example, at 176 pixels it is
             // 176 - 22 = 154 pixels wide. The single column is 5 pixels narrower so no horizontal
             // scroll bar appears.
-            impLV.Width = width - (width / 8);
-            columnHeader1.Width = impLV.Width - 5;
+            methodList.Width = width - (width / 8);
+            columnHeader.Width = methodList.Width - 5;
         }
 
         private void OnKeyPress(
@@ -161,8 +161,8 @@ namespace UiSmartphone
             logoBox = new System.Windows.Forms.PictureBox();
             instrLabel = new System.Windows.Forms.Label();
             titleLabel = new System.Windows.Forms.Label();
-            impLV = new System.Windows.Forms.ListView();
-            columnHeader1 = new System.Windows.Forms.ColumnHeader();
+            methodList = new System.Windows.Forms.ListView();
+            columnHeader = new System.Windows.Forms.ColumnHeader();
 
             //main menu
             this.mainMenu1.MenuItems.Add(this.doneItem);
@@ -209,21 +209,21 @@ namespace UiSmartphone
             this.titleLabel.Text = "Install New Token";
 
             // 
-            // impLV
+            // methodList
             // 
-            this.impLV.Columns.Add(this.columnHeader1);
-            this.impLV.Font = new System.Drawing.Font("Nina", 10F, System.Drawing.FontStyle.Bold);
-            this.impLV.FullRowSelect = true;
-            this.impLV.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.None;
-            this.impLV.Location = new System.Drawing.Point(4, 81);
-            this.impLV.Size = new System.Drawing.Size(153, 84);
-            this.impLV.View = System.Windows.Forms.View.Details;
-            this.impLV.ItemActivate += new System.EventHandler(doneItem_Click);
+            this.methodList.Columns.Add(this.columnHeader);
+            this.methodList.Font = new System.Drawing.Font("Nina", 10F, System.Drawing.FontStyle.Bold);
+            this.methodList.FullRowSelect = true;
+            this.methodList.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.None;
+            this.methodList.Location = new System.Drawing.Point(4, 81);
+            this.methodList.Size = new System.Drawing.Size(153, 84);
+            this.methodList.View = System.Windows.Forms.View.Details;
+            this.methodList.ItemActivate += new System.EventHandler(doneItem_Click);
             // 
-            // columnHeader1
+            // columnHeader
             // 
-            this.columnHeader1.Text = "";
-            this.columnHeader1.Width = 60;
+            this.columnHeader.Text = "";
+            this.columnHeader.Width = 60;
 
             // 
             // InstallToken
@@ -235,7 +235,7 @@ namespace UiSmartphone
 
             this.Controls.Add(titleLabel);
 
-            this.Controls.Add(impLV);
+            this.Controls.Add(methodList);
  
             this.Menu = mainMenu1;
 
@@ -293,7 +293,7 @@ namespace UiSmartphone
         /// </summary>
         void InstallToken_GotFocus(object sender, EventArgs e)
         {
-            impLV.Focus();
+            methodList.Focus();
         }
 
         void InstallToken_Load(object sender, EventArgs e)
@@ -319,9 +319,9 @@ namespace UiSmartphone
             // Load resets it to the default.
             Cursor.Current = Cursors.WaitCursor;
 
-            if (impLV.SelectedIndices.Count > 0)
+            if (methodList.SelectedIndices.Count > 0)
             {
-                ListViewItem item = impLV.Items[impLV.SelectedIndices[0]];
+                ListViewItem item = methodList.Items[methodList.SelectedIndices[0]];
                 // The choice is read on every close, including Cancel, Abort and Escape. Any item
                 // that is not manual, paste or web maps to IMPORT, which covers the file item.
                 if (item == tsfManualInstallItem)
@@ -356,7 +356,7 @@ namespace UiSmartphone
             Form aboutBox = new AboutBox(this);
             aboutBox.ShowDialog();
             aboutBox.Dispose();
-            impLV.Focus();
+            methodList.Focus();
             BringToFront();
         }
 
@@ -371,13 +371,13 @@ namespace UiSmartphone
 
         MenuItem doneItem, tsfItem, menuItem, cancelItem, helpItem;
         sources installType;
-        private ListView impLV;
+        private ListView methodList;
         private MainMenu mainMenu1;
         private ListViewItem ctkipInstallItem, fileInstallItem, tsfPasteInstallItem, tsfManualInstallItem;
         private MenuItem exitItem;
         private bool cancelEnabled;
         private MenuItem menuItemAbout;
-        private ColumnHeader columnHeader1;
+        private ColumnHeader columnHeader;
         private Form parentForm;
 
         #endregion

@@ -26,13 +26,13 @@ namespace UiSmartphone
             int handle = 0;
             int ret = SecIDLib.ERR_FILE_NOT_FOUND;
 
-            StringBuilder errMessage = new StringBuilder();
+            StringBuilder nickname = new StringBuilder();
             // When the file does not exist the library is not called and ERR_FILE_NOT_FOUND is returned.
             if (File.Exists(filename) == true)
             {
                 // The import is tried first with an empty password. Encrypted files then produce
                 // ERR_DECRYPT, which the callers use to ask for a password.
-                ret = SecIDLib.SecIDAPI_TokenImport(ref handle, filename, "", errMessage);
+                ret = SecIDLib.SecIDAPI_TokenImport(ref handle, filename, "", nickname);
                 if (ret != SecIDLib.OK)
                 {
                     return ret;
@@ -68,10 +68,10 @@ namespace UiSmartphone
             int handle = 0;
             int ret = SecIDLib.ERR_FILE_NOT_FOUND;
             {
-                StringBuilder errMessage = new StringBuilder();
+                StringBuilder nickname = new StringBuilder();
                 if (File.Exists(filename) == true)
                 {
-                    ret = SecIDLib.SecIDAPI_TokenImport(ref handle, filename, password, errMessage);
+                    ret = SecIDLib.SecIDAPI_TokenImport(ref handle, filename, password, nickname);
                     if (ret != SecIDLib.OK)
                     {
                         return ret;
@@ -133,9 +133,9 @@ namespace UiSmartphone
 
         private static void GetAppDirFiles(ref System.Collections.ArrayList installFiles)
         {
-            string dictionary = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            string appDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-            DirectoryInfo currDirInfo = new DirectoryInfo(dictionary);
+            DirectoryInfo currDirInfo = new DirectoryInfo(appDir);
             foreach (FileInfo fileInf in currDirInfo.GetFiles())
             {
                 if (fileInf.Name.ToLower().EndsWith("sdtid"))

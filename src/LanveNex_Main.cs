@@ -14,13 +14,13 @@ namespace UiSmartphone
             String mutexName = Assembly.GetExecutingAssembly().GetName().Name;
             // The mutex is named after the assembly, so every copy of the app contends for the
             // same name; initial ownership is requested but only the error code decides.
-            IntPtr mInst = Win32.CreateMutex(IntPtr.Zero, true, mutexName);
-            if (mInst != IntPtr.Zero)
+            IntPtr mutex = Win32.CreateMutex(IntPtr.Zero, true, mutexName);
+            if (mutex != IntPtr.Zero)
             {
-                Int32 res = Marshal.GetLastWin32Error();
+                Int32 error = Marshal.GetLastWin32Error();
                 // A non-null handle with error 183 means another copy already created the mutex,
                 // so this copy exits silently.
-                if (res == ALREADY_EXISTS) return;
+                if (error == ALREADY_EXISTS) return;
             }
             else
             {

@@ -467,14 +467,14 @@ namespace UiSmartphone
 
 		// Execute a state change by setting the given form as the current
 		// state, so when this form exits, the new one will run.
-		private void SetNextState(Form manage)
+		private void SetNextState(Form nextForm)
 		{     
 			// Must be set before Close, because Management_Closed reads it during Close.
 			restart = true;
 
             Cursor.Current = Cursors.WaitCursor;
 
-			State.Instance.CurrentForm = manage;
+			State.Instance.CurrentForm = nextForm;
 			// OK lets the caller run the form just stored in State.
 			DialogResult = DialogResult.OK;
 			Close();

@@ -64,13 +64,13 @@ namespace UiSmartphone
 			helpContentsItem.Text = Resources.G_helpContents;
 			helpAboutItem.Text = Resources.G_about;
 			//Center forms
-			int halfWidth = (Width-4);
-			logoBox.Width = halfWidth;
-			tokenNameLabel.Width = halfWidth;
-			codeLabel.Width = halfWidth;
+			int width = (Width-4);
+			logoBox.Width = width;
+			tokenNameLabel.Width = width;
+			codeLabel.Width = width;
 
-			pinEntryLabel.Width = halfWidth;
-			this.Load += new EventHandler(Form1_Load);
+			pinEntryLabel.Width = width;
+			this.Load += new EventHandler(ShowPasscode_Load);
 			updateHandler = new EventHandler(UpdateProgressBar);
 			Closing+=new CancelEventHandler(ShowPasscode_Closing);
 			
@@ -116,7 +116,7 @@ namespace UiSmartphone
 		#region timer code
 		private void UpdateProgressBar(object sender, EventArgs args)
 		{
-			// timeZero stays at its default DateTime (year 1) until Form1_Load finishes
+			// timeZero stays at its default DateTime (year 1) until ShowPasscode_Load finishes
 			// authentication, so ticks before then do nothing.
 			if(timeZero.Year == 1)
 				return;
@@ -235,7 +235,7 @@ namespace UiSmartphone
 			this.Menu = this.mainMenu1;
 		}
 		#endregion
-		private void Form1_Load(object sender, EventArgs e)
+		private void ShowPasscode_Load(object sender, EventArgs e)
 		{
 			bool success = false;
 			countdownTimer.Enabled = false;
@@ -355,9 +355,9 @@ namespace UiSmartphone
 			try
 			{
 				ResolvePasscodeLabelText();
-				int percentdone = 0;
-				string tokenCode = currentTkn.GetPasscode(currentTkn.Pin, ref percentdone);
-				countdownBar.Value = percentdone;
+				int secondsLeft = 0;
+				string tokenCode = currentTkn.GetPasscode(currentTkn.Pin, ref secondsLeft);
+				countdownBar.Value = secondsLeft;
 				// Splits the code in two halves with a space, e.g. 12345678 becomes "1234 5678";
 				// with an odd length the last digit is dropped.
 				int half = tokenCode.Length/2;

@@ -17,11 +17,11 @@ namespace UiSmartphone
 
         private System.Windows.Forms.VScrollBar scrollBar;
         private System.Windows.Forms.Panel mainPanel;
-        private System.Windows.Forms.Label istrLabel;
+        private System.Windows.Forms.Label instrLabel;
         private System.Windows.Forms.Label titleLabel;
         private System.Windows.Forms.PictureBox logoBox;
         private System.Windows.Forms.MenuItem doneMenu;
-        private System.Windows.Forms.MenuItem menuItem2;
+        private System.Windows.Forms.MenuItem menuItem;
         private System.Windows.Forms.MenuItem helpItem;
         private System.Windows.Forms.MenuItem clearAllItem;
         private System.Windows.Forms.MainMenu mainMenu1;
@@ -118,15 +118,15 @@ namespace UiSmartphone
             scrollBar.Maximum = this.mainPanel.Height - this.ClientSize.Height + 5;
             mainPanel.Width = this.Width  - scrollBar.Width;
             logoBox.Width = logoBox.Parent.Width - 4;
-            istrLabel.Width = istrLabel.Parent.Width - 4;
+            instrLabel.Width = instrLabel.Parent.Width - 4;
             titleLabel.Width = titleLabel.Parent.Width - 4;
             #endregion
 
             #region stringchecks
             titleLabel.Text = UiSmartphone.Properties.Resources.G_numeric;
-            istrLabel.Text = UiSmartphone.Properties.Resources.TSF_enter;
+            instrLabel.Text = UiSmartphone.Properties.Resources.TSF_enter;
             doneMenu.Text = UiSmartphone.Properties.Resources.G_ok;
-            menuItem2.Text = UiSmartphone.Properties.Resources.G_menu;
+            menuItem.Text = UiSmartphone.Properties.Resources.G_menu;
             helpItem.Text = UiSmartphone.Properties.Resources.G_help;
             clearAllItem.Text = UiSmartphone.Properties.Resources.G_clear;
             cancelItem.Text = UiSmartphone.Properties.Resources.G_cancel;
@@ -175,8 +175,8 @@ namespace UiSmartphone
             }
             
             //creating panel on start
-            int lineHeight = 24;
-            int lineWidth = 24;
+            int labelHeight = 24;
+            int boxHeight = 24;
             int labelTop = 106;
             int tboxTop = 102;
             int i;
@@ -186,16 +186,16 @@ namespace UiSmartphone
                 TextBox tempTbox = new TextBox();
 
                 // Row i has its box at 102 + 28·i, so row 0 is at 102 and row 15 at 522.
-                int tboxPos = tboxTop + i * (lineWidth + 4);
-                int labelPos = labelTop + i * (lineHeight + 4);
+                int tboxPos = tboxTop + i * (boxHeight + 4);
+                int labelPos = labelTop + i * (labelHeight + 4);
 
                 tempLabel.Location = new Point(4, labelPos);
-                tempLabel.Size = new System.Drawing.Size(20, lineHeight);
+                tempLabel.Size = new System.Drawing.Size(20, labelHeight);
                 tempLabel.Text = (i + 1) + ":";
 
                 tempTbox.Location = new Point(30, tboxPos);
                 tempTbox.MaxLength = 5;
-                tempTbox.Size = new System.Drawing.Size(60, lineWidth);
+                tempTbox.Size = new System.Drawing.Size(60, boxHeight);
 
                 InputMode.SetInputMode(tempTbox, InputMode.InputType.Numbers);
 
@@ -217,16 +217,16 @@ namespace UiSmartphone
 
             // After the loop i is 16, so the check digit lands on a seventeenth row at 102 + 28·16
             // = 550 and is labelled 17.
-            int cBoxPos = tboxTop + i * (lineWidth + 4);
-            int cLabelPos = labelTop + i * (lineHeight + 4);
+            int cBoxPos = tboxTop + i * (boxHeight + 4);
+            int cLabelPos = labelTop + i * (labelHeight + 4);
 
             tempCheckLabel.Location = new Point(4, cLabelPos);
-            tempCheckLabel.Size = new System.Drawing.Size(20, lineHeight);
+            tempCheckLabel.Size = new System.Drawing.Size(20, labelHeight);
             tempCheckLabel.Text = (i + 1) + ":";
 
             tempCheckBox.Location = new Point(30, cBoxPos);
             tempCheckBox.MaxLength = 1;
-            tempCheckBox.Size = new System.Drawing.Size(40, lineWidth);
+            tempCheckBox.Size = new System.Drawing.Size(40, boxHeight);
 
             InputMode.SetInputMode(tempCheckBox, InputMode.InputType.Numbers);
 
@@ -300,15 +300,15 @@ namespace UiSmartphone
             // 10 pixels, so the whole box comes into view.
             TextBox foundBox = (TextBox)sender;
             System.Drawing.Rectangle rect = foundBox.RectangleToScreen(foundBox.ClientRectangle);
-            int bottomCordinate = Screen.PrimaryScreen.WorkingArea.Bottom;
-            int topCordinate = Screen.PrimaryScreen.WorkingArea.Top;
-            if (rect.Bottom > bottomCordinate)
+            int bottomCoordinate = Screen.PrimaryScreen.WorkingArea.Bottom;
+            int topCoordinate = Screen.PrimaryScreen.WorkingArea.Top;
+            if (rect.Bottom > bottomCoordinate)
             {
-                mainPanel.Top -= rect.Bottom - bottomCordinate + 10;
+                mainPanel.Top -= rect.Bottom - bottomCoordinate + 10;
             }
-            else if (rect.Top < topCordinate)
+            else if (rect.Top < topCoordinate)
             {
-                mainPanel.Top += topCordinate - rect.Top + 10;
+                mainPanel.Top += topCoordinate - rect.Top + 10;
             }
         }
 
@@ -327,11 +327,11 @@ namespace UiSmartphone
             this.scrollBar = new System.Windows.Forms.VScrollBar();
             this.mainPanel = new System.Windows.Forms.Panel();
             this.logoBox = new System.Windows.Forms.PictureBox();
-            this.istrLabel = new System.Windows.Forms.Label();
+            this.instrLabel = new System.Windows.Forms.Label();
             this.titleLabel = new System.Windows.Forms.Label();
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
             this.doneMenu = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.menuItem = new System.Windows.Forms.MenuItem();
             this.helpItem = new System.Windows.Forms.MenuItem();
             this.clearAllItem = new System.Windows.Forms.MenuItem();
             this.cancelItem = new System.Windows.Forms.MenuItem();
@@ -345,7 +345,7 @@ namespace UiSmartphone
             // mainPanel
             // 
             this.mainPanel.Controls.Add(this.logoBox);
-            this.mainPanel.Controls.Add(this.istrLabel);
+            this.mainPanel.Controls.Add(this.instrLabel);
             this.mainPanel.Controls.Add(this.titleLabel);
             this.mainPanel.Location = new System.Drawing.Point(0, 0);
             this.mainPanel.Size = new System.Drawing.Size(176, 599);
@@ -355,12 +355,12 @@ namespace UiSmartphone
             this.logoBox.Location = new System.Drawing.Point(4, 0);
             this.logoBox.Size = new System.Drawing.Size(219, 26);
             // 
-            // istrLabel
+            // instrLabel
             // 
-            this.istrLabel.Font = new System.Drawing.Font("Nina", 11F, System.Drawing.FontStyle.Regular);
-            this.istrLabel.Location = new System.Drawing.Point(4, 54);
-            this.istrLabel.Size = new System.Drawing.Size(172, 48);
-            this.istrLabel.Text = "Enter the numbers into the entry field.";
+            this.instrLabel.Font = new System.Drawing.Font("Nina", 11F, System.Drawing.FontStyle.Regular);
+            this.instrLabel.Location = new System.Drawing.Point(4, 54);
+            this.instrLabel.Size = new System.Drawing.Size(172, 48);
+            this.instrLabel.Text = "Enter the numbers into the entry field.";
             // 
             // titleLabel
             // 
@@ -372,19 +372,19 @@ namespace UiSmartphone
             // mainMenu1
             // 
             this.mainMenu1.MenuItems.Add(this.doneMenu);
-            this.mainMenu1.MenuItems.Add(this.menuItem2);
+            this.mainMenu1.MenuItems.Add(this.menuItem);
             // 
             // doneMenu
             // 
             this.doneMenu.Text = "OK";
             this.doneMenu.Click += new System.EventHandler(this.doneMenu_Click);
             // 
-            // menuItem2
+            // menuItem
             // 
-            this.menuItem2.MenuItems.Add(this.clearAllItem);
-            this.menuItem2.MenuItems.Add(this.helpItem);
-            this.menuItem2.MenuItems.Add(this.cancelItem);
-            this.menuItem2.Text = "Menu";
+            this.menuItem.MenuItems.Add(this.clearAllItem);
+            this.menuItem.MenuItems.Add(this.helpItem);
+            this.menuItem.MenuItems.Add(this.cancelItem);
+            this.menuItem.Text = "Menu";
             // 
             // helpItem
             // 

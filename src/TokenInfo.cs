@@ -29,16 +29,16 @@ namespace UiSmartphone
 			this.parentForm = parentForm;
 			logoBox.Image = LogoGetter.Instance.Logo;
 			doneItem.Text = Resources.G_ok;
-			StringBuilder sb = new StringBuilder(250);
-			StringBuilder stb = new StringBuilder(160);
-			int serial = 0;
+			StringBuilder serial = new StringBuilder(250);
+			StringBuilder name = new StringBuilder(160);
+			int flags = 0;
 			// The name and serial come back in preallocated buffers of 160 and 250 characters; a
 			// nonzero return is an error code shown to the user.
-			int returnval = SecIDLib.SecIDAPI_TokenGetInfo(index, stb, sb, ref serial);
+			int returnval = SecIDLib.SecIDAPI_TokenGetInfo(index, name, serial, ref flags);
 			if(returnval == SecIDLib.OK)
 			{
-				serialNum.Text = sb.ToString();
-				infoLabel.Text = stb.ToString();
+				serialNum.Text = serial.ToString();
+				infoLabel.Text = name.ToString();
 			}
 			else
 			{
@@ -47,12 +47,11 @@ namespace UiSmartphone
 				infoLabel.Text = "Could not get serial number";
 				MessageBox.Show("Error getting token information: " + returnval.ToString(), Resources.G_error, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
-			// The name says half but the width is the full form width less 4 pixels.
-			int halfWidth = (Width-4);
-			logoBox.Width = halfWidth;
-			infoLabel.Width = halfWidth;
-			serialNum.Width = halfWidth;
-			serialLabel.Width = halfWidth;
+			int width = (Width-4);
+			logoBox.Width = width;
+			infoLabel.Width = width;
+			serialNum.Width = width;
+			serialLabel.Width = width;
 			//Resources
 			serialLabel.Text = Resources.TI_serial;
 

@@ -289,8 +289,8 @@ namespace UiSmartphone
                         MessageBox.Show("Incorrect password.", "Password Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         pWord.Passphrase = passphrase;
                     }
-                    DialogResult ret1 = pWord.ShowDialog();
-                    if (ret1 == DialogResult.OK)
+                    DialogResult passResult = pWord.ShowDialog();
+                    if (passResult == DialogResult.OK)
                     {
                         passphrase = pWord.Passphrase;
                     }
@@ -454,9 +454,9 @@ namespace UiSmartphone
                 url = downloadPage.ctkipURL;
                 // The download itself runs inside the InProgress dialog. Its OK result is the only
                 // success signal checked here.
-                InProgress checkInprogress = new InProgress(parent, actCode, url);
-                DialogResult IPresult = checkInprogress.ShowDialog();
-                if (IPresult == DialogResult.OK)
+                InProgress progress = new InProgress(parent, actCode, url);
+                DialogResult progressResult = progress.ShowDialog();
+                if (progressResult == DialogResult.OK)
                 {
                     displayConfirmation();
                     return installReturn.SUCCESS;
@@ -492,8 +492,8 @@ namespace UiSmartphone
             {
                 // A null parent is passed, so every dialog opened by this instance gets a null
                 // owner.
-                TokenInstaller installerWindow = new TokenInstaller(null);
-                installReturn installResult = installerWindow.StartInstall();
+                TokenInstaller installer = new TokenInstaller(null);
+                installReturn installResult = installer.StartInstall();
                 if (installReturn.CANCEL == installResult || installReturn.ABORT == installResult)
                 {
                     MessageBox.Show("There are no tokens installed. The application will exit.", "Install Cancelled", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -101,7 +101,7 @@ namespace UiSmartphone.Tests
 
         private static string[] InstallList()
         {
-            ListView list = (ListView)Field(new InstallToken(null, false), "impLV");
+            ListView list = (ListView)Field(new InstallToken(null, false), "methodList");
             string[] items = new string[list.Items.Count];
             for (int i = 0; i < items.Length; i++)
                 items[i] = list.Items[i].Text;

@@ -16,11 +16,11 @@ namespace UiSmartphone.LanveNex_Interface
 		private System.Windows.Forms.PictureBox logoBox;
 
 		private System.Windows.Forms.MenuItem okMenu;
-		private System.Windows.Forms.MenuItem cancelMenu;
+		private System.Windows.Forms.MenuItem menuItem;
 		private string filename;
 		private System.Windows.Forms.Form parentForm;
 		private System.Windows.Forms.MenuItem menuItemShowPassword;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem cancelItem;
 		private System.Windows.Forms.MainMenu mainMenu1;
 
 		public string Filename
@@ -43,7 +43,7 @@ namespace UiSmartphone.LanveNex_Interface
 			this.parentForm = parentForm;
 			InitializeComponent();
 			okMenu.Text = Properties.Resources.G_ok;
-			cancelMenu.Text = Properties.Resources.G_menu;
+			menuItem.Text = Properties.Resources.G_menu;
 			int formWidth = base.Width;
 			// filename is still null here, so the label has no name until Filename is set.
 			instructionLabel.Text = String.Format(Properties.Resources.G_sdtid_passwd, filename);
@@ -54,7 +54,7 @@ namespace UiSmartphone.LanveNex_Interface
 			// Clears the designer's placeholder text so the box starts empty.
 			passphraseBox.Text = "";
 			passphraseBox.Focus();
-			cancelMenu.Click += new EventHandler(cancelMenu_Click);
+			menuItem.Click += new EventHandler(cancelItem_Click);
 			okMenu.Click += new EventHandler(okMenu_Click);
 			this.passphraseBox.KeyPress +=new KeyPressEventHandler(passphraseBox_KeyPress);
 		}
@@ -99,35 +99,35 @@ namespace UiSmartphone.LanveNex_Interface
 		{
 			mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.okMenu = new System.Windows.Forms.MenuItem();
-			this.cancelMenu = new System.Windows.Forms.MenuItem();
+			this.menuItem = new System.Windows.Forms.MenuItem();
 			this.menuItemShowPassword = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.cancelItem = new System.Windows.Forms.MenuItem();
 			this.passphraseBox = new System.Windows.Forms.TextBox();
 			this.instructionLabel = new System.Windows.Forms.Label();
 			this.logoBox = new System.Windows.Forms.PictureBox();
 			mainMenu1.MenuItems.Add(this.okMenu);
-			mainMenu1.MenuItems.Add(this.cancelMenu);
+			mainMenu1.MenuItems.Add(this.menuItem);
 			// 
 			// okMenu
 			// 
 			this.okMenu.Text = "OK";
 			this.okMenu.Click += new System.EventHandler(this.okMenu_Click);
 			// 
-			// cancelMenu
+			// menuItem
 			// 
-			this.cancelMenu.MenuItems.Add(this.menuItemShowPassword);
-			this.cancelMenu.MenuItems.Add(this.menuItem1);
-			this.cancelMenu.Text = "Menu";
+			this.menuItem.MenuItems.Add(this.menuItemShowPassword);
+			this.menuItem.MenuItems.Add(this.cancelItem);
+			this.menuItem.Text = "Menu";
 			// 
 			// menuItemShowPassword
 			// 
 			this.menuItemShowPassword.Text = "Show Password";
 			this.menuItemShowPassword.Click += new System.EventHandler(this.menuItemShowPassword_Click);
 			// 
-			// menuItem1
+			// cancelItem
 			// 
-			this.menuItem1.Text = "Cancel";
-			this.menuItem1.Click += new System.EventHandler(this.cancelMenu_Click);
+			this.cancelItem.Text = "Cancel";
+			this.cancelItem.Click += new System.EventHandler(this.cancelItem_Click);
 			// 
 			// passphraseBox
 			// 
@@ -162,7 +162,7 @@ namespace UiSmartphone.LanveNex_Interface
 		}
 		#endregion
 
-		private void cancelMenu_Click(object sender, System.EventArgs e)
+		private void cancelItem_Click(object sender, System.EventArgs e)
 		{
 			this.DialogResult = DialogResult.Cancel;
 			this.Close();
@@ -206,27 +206,27 @@ namespace UiSmartphone.LanveNex_Interface
 		private void menuItemShowPassword_Click(object sender, System.EventArgs e)
 		{
 
-			TextBox tbWork = new TextBox();
+			TextBox newBox = new TextBox();
 
 			this.Controls.Remove(this.passphraseBox);
-			tbWork.Location = this.passphraseBox.Location;
-			tbWork.Size = this.passphraseBox.Size;
-			tbWork.MaxLength = this.passphraseBox.MaxLength;
-			tbWork.Text = this.passphraseBox.Text;
+			newBox.Location = this.passphraseBox.Location;
+			newBox.Size = this.passphraseBox.Size;
+			newBox.MaxLength = this.passphraseBox.MaxLength;
+			newBox.Text = this.passphraseBox.Text;
 			// A masked box gives an unmasked replacement (checked), and an unmasked box gives a
 			// masked one (unchecked).
 			if (this.passphraseBox.PasswordChar != '*')
 			{
 				this.menuItemShowPassword.Checked = false;
-				tbWork.PasswordChar = '*';
+				newBox.PasswordChar = '*';
 			}
 			else
 			{
 				this.menuItemShowPassword.Checked = true;
 			}
-			tbWork.ReadOnly = false;
+			newBox.ReadOnly = false;
 			this.passphraseBox.Dispose();
-			this.passphraseBox = tbWork;
+			this.passphraseBox = newBox;
 			this.Controls.Add(this.passphraseBox);
 			// Only the new box gets the Enter handler; the old box is no longer in Controls.
 			passphraseBox.KeyPress +=new KeyPressEventHandler(this.passphraseBox_KeyPress);
