@@ -613,7 +613,6 @@ namespace UiSmartphone
 		}
 		private void installTknItem_Click(object sender, System.EventArgs e)
 		{
-			currentTkn.Pin = "";
 			countdownTimer.Enabled = false;
 			// Events are detached during install; on cancel or failure they are restored and this
 			// form stays.
@@ -638,6 +637,7 @@ namespace UiSmartphone
 				default:
 					break;
 			}
+			currentTkn.Pin = "";
 			Cursor.Current =  Cursors.WaitCursor;
 			State.Instance.CurrentForm = new ShowPasscode();
 			DialogResult = DialogResult.OK;

@@ -73,6 +73,25 @@ namespace UiSmartphone.Tests
         }
 
         [Test]
+        public void CancelledInstallKeepsThePinInTheCode()
+        {
+            Install(Issue("pin", "-P"));
+            ShowPasscode code = new ShowPasscode();
+            State.Instance.CurrentForm = new Form();
+            Ui.Expect(Ui.Enter("pinBox", "1234", "OK"));
+            code.Show();
+            Ui.Done();
+            Ui.Expect(Ui.Press("Cancel"));
+            Call(code, "installTknItem_Click", null, EventArgs.Empty);
+            Ui.Done();
+            ((Timer)Field(code, "countdownTimer")).Enabled = false;
+            Call(code, "GenerateCurrentPasscode");
+            string shown = ((Label)Field(code, "codeLabel")).Text.Replace(" ", "");
+            Assert.AreEqual(CurrentToken.Instance.GetPasscode("1234", ref seconds), shown);
+            code.Close();
+        }
+
+        [Test]
         public void PinScreenHandsOverToManagement()
         {
             Install(Issue("pin", "-P"));
