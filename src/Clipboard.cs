@@ -30,8 +30,6 @@ namespace UiSmartphone {
             if (!Win32.OpenClipboard(hWnd))
                 return false;
 
-            hMem = Win32.LocalAllocCE(allocFlags, (text.Length + 1) * Marshal.SystemDefaultCharSize);
-            Win32.LocalFree(hMem);
             hMem = StringToPointer(text);
             Win32.EmptyClipboard();
             // Once SetClipboardData accepts hMem the system owns that memory, so it is not freed

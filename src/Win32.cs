@@ -66,9 +66,6 @@ namespace UiSmartphone
         [DllImport("coredll", EntryPoint = "LocalAlloc", SetLastError = true)]
         public static extern IntPtr LocalAllocCE(int uFlags, int uBytes);
 
-        [DllImport("coredll", SetLastError = true)]
-        public static extern IntPtr LocalFree(IntPtr hMem);
-
 
         #endregion
 

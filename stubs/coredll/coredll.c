@@ -94,12 +94,6 @@ void *LocalAlloc(int flags, int bytes)
     return (flags & LMEM_ZEROINIT) ? calloc(1, (size_t)bytes + 1) : malloc((size_t)bytes + 1);
 }
 
-void *LocalFree(void *mem)
-{
-    free(mem);
-    return NULL;
-}
-
 /* No process is started here, so there is no handle to release. */
 int CloseHandle(void *handle) { (void)handle; return 1; }
 
